@@ -76,6 +76,9 @@ namespace AudioAssembly
 			// The folder is created before the first tree build, so the SFX library favourite is
 			// shown from the start.
 			if (!diSound.Exists) diSound.Create();
+			// The music folder the tab opens on may not exist yet either.
+			DirectoryInfo diMusic = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic));
+			if (!diMusic.Exists) diMusic.Create();
 
 			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();

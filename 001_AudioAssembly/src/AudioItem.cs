@@ -491,12 +491,12 @@ namespace AudioAssembly
 					pbMute.Image = iMute;
 					// Muting drops the sound instantly to -5000 while leaving the slider where it
 					// is, so unmuting can restore the slider volume.
-					audio.FadeTo( -5000, SoundAlterSpeed.Instant );
+					if( audio != null ) audio.FadeTo( -5000, SoundAlterSpeed.Instant );
 				}
 				else
 				{
 					pbMute.Image = iUnmute;
-					audio.FadeTo( (int)mbVolume.Value, SoundAlterSpeed.Instant );
+					if( audio != null ) audio.FadeTo( (int)mbVolume.Value, SoundAlterSpeed.Instant );
 				}
 			}
 		}

@@ -82,6 +82,7 @@ namespace AudioAssembly
 
 				this.mc.OpenFileDialog = this.socket.OpenFileDialog;
 				this.mc.SaveFileDialog = this.socket.SaveFileDialog;
+				this.socket.MainMenu.MergeMenu(this.mc.MainMenu);
 			}
 			catch(Exception err)
 			{

@@ -385,9 +385,9 @@ namespace AudioAssembly
 
 					if( track != null )
 					{
-						// The pitch wheel takes an int, but the bar gives 0-127 with 64 as its
-						// centre default.
-						MidiPlayer.Play( new PitchWheel(0, (byte)(track.Number-1), (int)(byte)mbPitchBend.Value ) );
+						// The bar gives 0-127 with 64 as its centre default; times 128 it spans
+						// the wheel's 0..0x3FFF with 64 at the centre, 0x2000.
+						MidiPlayer.Play( new PitchWheel(0, (byte)(track.Number-1), (int)mbPitchBend.Value * 128 ) );
 					}
 					break;
 			}
@@ -478,7 +478,7 @@ namespace AudioAssembly
 		{
 			if( track != null )
 			{
-				MidiPlayer.Play( new PitchWheel(0, (byte)(track.Number-1), (int)mbPitchBend.Value ) );
+				MidiPlayer.Play( new PitchWheel(0, (byte)(track.Number-1), (int)mbPitchBend.Value * 128 ) );
 			}
 		}
 	}

@@ -682,12 +682,12 @@ namespace AudioAssembly
 				{
 					pbMute.Image = iMute;
 					// Muting is an instant fade to -5000. Unmuting fades back to the slider value.
-					this.audio.FadeTo(-5000, SoundAlterSpeed.OneShot);
+					if(this.audio != null) this.audio.FadeTo(-5000, SoundAlterSpeed.Instant);
 				}
 				else
 				{
 					pbMute.Image = iUnmute;
-					this.audio.FadeTo((int)mbVolume.Value, SoundAlterSpeed.OneShot);
+					if(this.audio != null) this.audio.FadeTo((int)mbVolume.Value, SoundAlterSpeed.Instant);
 				}
 			}
 			get
@@ -1202,7 +1202,7 @@ namespace AudioAssembly
 				case 1:		// Volume
 					// The incoming value is mapped onto the volume range with its top lowered by
 					// the player's max-volume threshold. This caps the volume a link can set.
-					mbVolume.Value = newdata.Rescale(mbVolume.Minimum, mbVolume.Maximum - player.mtMaxVolume.Threshold);
+					mbVolume.Value = newdata.Rescale(mbVolume.Minimum, mbVolume.Maximum + player.mtMaxVolume.Threshold);
 					mbVolume.TriggerUpdate();
 					((ItemHook)Hooks[index]).DoNotify(newdata);
 					break;

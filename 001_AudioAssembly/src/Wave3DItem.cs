@@ -610,12 +610,12 @@ namespace AudioAssembly
 					pbMute.Image=iMute;
 					// Muting drops the sound straight to the -5000 floor. Unmuting returns it to
 					// the slider volume, and both happen instantly.
-					Audio.FadeTo(-5000,SoundAlterSpeed.Instant);
+					if(Audio!=null) Audio.FadeTo(-5000,SoundAlterSpeed.Instant);
 				}
 				else
 				{
 					pbMute.Image=iUnmute;
-					Audio.FadeTo((int)mbVolume.Value,SoundAlterSpeed.Instant);
+					if(Audio!=null) Audio.FadeTo((int)mbVolume.Value,SoundAlterSpeed.Instant);
 				}
 			}
 		}
