@@ -10,8 +10,6 @@ using System.Xml;
 
 
 using GameUtilities;
-using SynthAssembly;
-using LogManager;
 
 
 namespace CambienceEcology
@@ -626,6 +624,7 @@ namespace CambienceEcology
         
         private void tbItems_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
         {
+            ClickedTool = null;
             foreach (System.Windows.Forms.ToolBarButton tbb in tbItems.Buttons) 
                 if (tbb.Rectangle.Contains(new System.Drawing.Point(e.X, e.Y)))
                 {

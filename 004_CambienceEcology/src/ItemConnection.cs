@@ -151,8 +151,6 @@ namespace CambienceEcology
 			// calculate the slope and y-intercept, and the normal value
 			double slope = (double)(start.Y - end.Y) / (double)(start.X - end.X);
 			double slopeo;
-			// For a horizontal segment the normal's slope is left at 0 rather than infinity, so
-			// the intersection uses that value.
 			if(slope != 0)
 				slopeo = -1/slope;
 			else
@@ -160,9 +158,14 @@ namespace CambienceEcology
 			double yint = start.Y - slope * start.X;
 			double yinto = click.Y - slopeo * click.X;
 
-			// where do the two lines intersect
+			// where do the two lines intersect (the normal of a horizontal segment is vertical,
+			// and that of a vertical segment horizontal)
 			Point inter = new Point((int)(-(yint - yinto)/(slope - slopeo)),0);
 			inter.Y = (int)(yint + slope * inter.X);
+			if(start.X == end.X)
+				inter = new Point(start.X, click.Y);
+			else if(start.Y == end.Y)
+				inter = new Point(click.X, start.Y);
 
 			// calculate the distance of the intersection and click
 			double dist = Math.Sqrt(Math.Pow(click.X - inter.X,2) + Math.Pow(click.Y - inter.Y,2));

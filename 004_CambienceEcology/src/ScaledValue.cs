@@ -19,6 +19,13 @@ namespace CambienceEcology
 		#endregion
 
 		#region Ctor
+		/// <summary>
+		/// Creates a value of 0 in the range 0 to 1.
+		/// </summary>
+		public ScaledValue() : this(null, 0.0, 1.0, 0.0, 0.0)
+		{
+		}
+
 		public ScaledValue(ScaledValue s)
 		{
 			min = s.Minimum;
