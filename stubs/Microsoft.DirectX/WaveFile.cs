@@ -42,7 +42,7 @@ namespace Microsoft.DirectX
 					}
 					else if(id == "data")
 					{
-						if(!hasFormat || format.Channels < 1 || format.BlockAlign < 1 || format.SamplesPerSecond < 1)
+						if(!hasFormat || format.Channels < 1 || format.BlockAlign < 1 || format.SamplesPerSecond < 1 || format.AverageBytesPerSecond < 1)
 							throw new InvalidDataException(fileName + " has no usable format chunk before its data.");
 						// A data chunk cut short by the end of the file holds only what is there.
 						dataBytes = (int)Math.Min(size, r.BaseStream.Length - r.BaseStream.Position);
