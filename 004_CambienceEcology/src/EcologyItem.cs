@@ -161,6 +161,7 @@ namespace CambienceEcology
 			// 
 			// EcologyItem
 			// 
+			this.BackColor = System.Drawing.SystemColors.Control;
 			this.Controls.Add(this.pnlMain);
 			this.Name = "EcologyItem";
 			this.Size = new System.Drawing.Size(152, 64);
