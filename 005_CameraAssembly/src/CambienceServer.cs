@@ -119,6 +119,20 @@ namespace CameraAssembly
 		
 		#endregion
 
+		/// <summary>
+		/// One camera serves every instance, so it is made and wired only once.
+		/// </summary>
+		public CambienceServer()
+		{
+			if (webcam != null) return;
+			webcam = new Camera();
+			webcam.Captured += new CapturedEventHandler(webcam_Captured);
+			webcam.DeviceChanged += new DeviceChangedEventHandler(webcam_DeviceChanged);
+			curframe = new PhotoClass();
+			lastframe = new PhotoClass();
+			motionframe = new Bitmap(webcam.Width, webcam.Height);
+		}
+
 		#region IDisposable Interface
 		
 		void IDisposable.Dispose()
@@ -222,7 +236,7 @@ namespace CameraAssembly
 			get {return transmitinterval;}
 			set
 			{
-				if (transmitinterval < 0)
+				if (value < 1)
 					throw new Exception("Frame Transmission Interval must be a positive integer.");
 				
 				transmitinterval = value;
@@ -529,7 +543,7 @@ namespace CameraAssembly
 						JPEG compressor = new JPEGClass();
 				    	Collabrary.Buffer jpeg = null;
 				    	lock(curframe) jpeg = compressor.Compress(curframe);
-						sd[IMAGE_PATTERN.Replace("{{id}}",DictionaryServer.Instance.LocalUser.Computer)] = jpeg;
+						sd[IMAGE_PATTERN.Replace("{{id}}",DictionaryServer.Instance.LocalUser.Computer)] = jpeg.Bytes;
 					}
 					
 					if (RemoteFrameUpdated != null) RemoteFrameUpdated(this,new EventArgs());	

@@ -5,7 +5,6 @@ using System.Data;
 using System.Windows.Forms;
 using System.Xml;
 
-using GroupLab.Utilities;
 
 using CambienceEcology;
 using CambienceEcology.Controls;

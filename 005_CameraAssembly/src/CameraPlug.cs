@@ -85,6 +85,7 @@ namespace CameraAssembly
 
       lcc = new LocalCameraControl();
       lcc.Dock = DockStyle.Top;
+      socket.MainMenu.MergeMenu(lcc.MainMenu);
       
       tp.Controls.Add(lcc);
 

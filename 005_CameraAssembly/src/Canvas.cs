@@ -130,6 +130,14 @@ namespace CameraAssembly
 		private int alreadyUpdatingCanvasSize = 0;		
 		private bool showshapes;
 
+		public Canvas()
+		{
+			shapes = new ShapeCollection(this);
+			InitializeComponent();
+			showshapes = true;
+			SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer | ControlStyles.ResizeRedraw, true);
+		}
+
 		protected override void Dispose( bool disposing )
 		{
 			if( disposing && components != null )
@@ -552,6 +560,19 @@ namespace CameraAssembly
 			UpdateCanvasSize();
 			base.OnBackgroundImageChanged (e);
 		} // OnBackgroundImageChanged
+
+		protected override void OnMouseDown(MouseEventArgs e)
+		{
+			// Take translation into consideration
+			mouseDownPoint = new Point(
+				e.X - AutoScrollPosition.X,
+				e.Y - AutoScrollPosition.Y);
+			dragging = false;
+			Capture = true;
+			// Focus lets the Delete key reach the canvas.
+			Focus();
+			base.OnMouseDown(e);
+		}
 
 		protected override void OnMouseMove(MouseEventArgs e) 
 		{

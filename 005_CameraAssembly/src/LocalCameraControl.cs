@@ -11,7 +11,6 @@ using System.Xml;
 using Collabrary;
 
 using CambienceEcology.Dictionary;
-using CambienceEcology.Users;
 
 using SystemUtilities;
 
@@ -82,7 +81,7 @@ namespace CameraAssembly
 			cbAddRegion.Image=System.Drawing.Image.FromStream(this.GetType().Assembly.GetManifestResourceStream("CameraAssembly.images.add.gif"));
 			btnRemoveRegion.Image=System.Drawing.Image.FromStream(this.GetType().Assembly.GetManifestResourceStream("CameraAssembly.images.remove.gif"));
 			camsettings=new frmCameraSettings(this);
-			Server=new CambienceServer();
+			Server=CambienceServer.Instance;
 			CambienceServer.DoMotionDetectionChanged+=new EventHandler(Server_DoMotionDetectionChanged);
 			// Called once at startup so the menu items and view buttons match the current
 			// motion-detection state before any change event fires.

@@ -242,6 +242,12 @@ namespace CameraAssembly {
 			get {
 				return rectangle;
 			}
+			set {
+				rectangle = value;
+				Refresh ();
+				if (canvas != null)
+					canvas.NotifyShapeBoundsChanged (eventArgs);
+			}
 		}
 
 		/// <summary>
@@ -794,7 +800,7 @@ namespace CameraAssembly {
 		static public Size DragSize {
 			get {
 				// Read on every access, so it follows changes to the system setting.
-				return new Size (GetSystemMetrics (68), GetSystemMetrics (69));
+				return SystemInformation.DragSize;
 			}
 		}
 

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Xml;
 
 using GroupLab.Networking;
-using CameraAssembly.Session;
 
 namespace CameraAssembly.Regions
 {

@@ -389,6 +389,19 @@ namespace CameraAssembly.Regions
 			xel.Attributes.Append(xa);
 			return xel;
 		}
+		public override void FromXML(XmlNode xNode)
+		{
+			base.FromXML(xNode);
+			regid = new Guid(xNode.Attributes["regionID"].InnerText);
+			Caption = xNode.Attributes["regioncaption"].InnerText;
+			RemoteRegion = RemoteRegion.FromID(regid);
+			// The region is not present yet, so the item goes inactive and waits for it to be added.
+			if(RemoteRegion == null)
+			{
+				IsActive = false;
+				CambienceClient.Instance.RemoteRegionAdded += new RemoteRegionEventHandler(Instance_RemoteRegionAdded);
+			}
+		}
 		/// <summary>
 		/// Only the "name" and "description" changes are handled here. Other properties arrive
 		/// through PropertyChanged.
@@ -452,7 +465,7 @@ namespace CameraAssembly.Regions
 			// The ID is kept and this item waits for a region with the same ID to be added again.
 			regid = reg.ID;
 			IsActive = false;
-			Region = null;
+			RemoteRegion = null;
 			CambienceClient.Instance.RemoteRegionAdded += new RemoteRegionEventHandler(Instance_RemoteRegionAdded);
 		}
 		private void pnlParameters_DragEnter(object sender, DragEventArgs e)

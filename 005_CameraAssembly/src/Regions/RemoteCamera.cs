@@ -6,8 +6,6 @@ using System.Drawing.Imaging;
 using System.Windows.Forms;
 using GroupLab.Networking;
 using CambienceEcology.Dictionary;
-using CambienceClient = CambienceEcology.Dictionary.DictionaryClient;
-using CambienceServer = CambienceEcology.Dictionary.DictionaryServer;
 using EventLogger = SystemUtilities.EventLogger;
 
 namespace CameraAssembly.Regions
@@ -42,7 +40,7 @@ namespace CameraAssembly.Regions
 		public event RemoteCameraEventHandler IsInUseChanged;
 
 		public Image Frame { get { return lastframe; } }
-		public CambienceEcology.Dictionary.DictionaryUser User { get { return CambienceServer.Instance.GetUser(id); } }
+		public CambienceEcology.Dictionary.DictionaryUser User { get { return DictionaryServer.Instance.GetUser(id); } }
 		public string ID { get { return id; } }
 		public Size FrameSize { get { return sFrameSize; } }
 		public ICollection Regions { get { return hRegions.Values; } }
@@ -68,7 +66,7 @@ namespace CameraAssembly.Regions
 				rr.Purge();
 			// Both dictionary keys are built by substituting this camera's id into the server's
 			// patterns; regions are purged first so their own entries go too.
-			CambienceClient.Instance.Dictionary.Remove(CambienceServer.IMAGE_PATTERN.Replace("{{userid}}", id));
+			CambienceClient.Instance.Dictionary.Remove(CambienceServer.IMAGE_PATTERN.Replace("{{id}}", id));
 			CambienceClient.Instance.Dictionary.Remove(CambienceServer.ANY_REGION_PATTERN.Replace("{{userid}}", id));
 		}
 

@@ -94,7 +94,7 @@ namespace CameraAssembly.Regions
 		{
 			// The key is the server's region pattern with the parent camera id and this region's
 			// id substituted in.
-			CambienceEcology.Dictionary.DictionaryClient.Instance.Dictionary.Remove(CambienceEcology.Dictionary.DictionaryServer.REGION_PATTERN.Replace("{{camid}}", this.Parent.ID.ToString()).Replace("{{regid}}", this.ID.ToString()));
+			CambienceClient.Instance.Dictionary.Remove(CambienceServer.REGION_PATTERN.Replace("{{camid}}", this.Parent.ID.ToString()).Replace("{{regid}}", this.ID.ToString()));
 		}
 
 		private void subRegion_Notified(object sender, SubscriptionEventArgs e)
