@@ -95,6 +95,12 @@ namespace CameraAssembly
 				if(sd != null)
 				{
 					sd.Disconnected += new DisconnectedEventHandler(sd_Disconnected);
+					// The users the dictionary server found before this client listened, the local
+					// one among them, get their cameras here.
+					foreach(DictionaryUser user in DictionaryServer.Instance.Users)
+					{
+						Instance_UserAdded(user);
+					}
 				}
 			}
 		}

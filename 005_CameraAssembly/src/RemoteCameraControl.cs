@@ -394,11 +394,9 @@ namespace CameraAssembly {
 					client.RemoteCameraAdded += new RemoteCameraEventHandler(client_RemoteCameraAdded);
 					client.RemoteCameraRemoved += new RemoteCameraEventHandler(client_RemoteCameraRemoved);
 					foreach (RemoteCamera cam in client.RemoteCameras) {
-						cam.RemoteRegionAdded+=new RemoteRegionEventHandler(cam_RemoteRegionAdded);
-						cam.RemoteRegionRemoved+=new RemoteRegionEventHandler(cam_RemoteRegionRemoved);
-						TreeNode node=CameraToNode(cam);
-						tvItems.Nodes.Add(node);
-						hCameraNodes.Add(cam,node);
+						client_RemoteCameraAdded(cam);
+						foreach (RemoteRegion reg in cam.Regions)
+							cam_RemoteRegionAdded(reg);
 					}
 				}
 			}
