@@ -82,9 +82,7 @@ namespace CambienceEcology.Dictionary
             subUserUpdate.Notified += new SubscriptionEventHandler(subUserUpdate_Notified);
 
             subEcologyUpdate.Dictionary = DictionaryServer.sd;
-            // This constructor does not lowercase the id, unlike the one above, so share keys
-            // built in AddEcologyShare carry a lowercased id.
-            subEcologyUpdate.Pattern = ECOLOGY_PATTERN.Replace("{{id}}", Computer).Replace("{{ecology}}", "?");
+            subEcologyUpdate.Pattern = ECOLOGY_PATTERN.Replace("{{id}}", Computer.ToLower()).Replace("{{ecology}}", "?");
             subEcologyUpdate.Notified += new SubscriptionEventHandler(subEcologyUpdate_Notified);
 
             subUserUpdate.EndInit();
