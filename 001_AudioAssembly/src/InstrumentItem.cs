@@ -492,7 +492,9 @@ namespace AudioAssembly
 			base.FromXML (xNode);
 			this.Track = MidiTrackInfo.FromTrackNumber(int.Parse((xNode.Attributes["track"].InnerText)));
 			// Saved values are key names such as "Cs4", so they are turned into the display form
-			// that the combo lists hold.
+			// that the combo lists hold. The upper note is cleared first, so the range is checked
+			// only once both saved notes are in.
+			this.cmbUpper.SelectedIndex = -1;
 			this.cmbLower.SelectedItem = xNode.Attributes["lower"].InnerText.Replace("s", "#").Replace("f", "b");
 			this.cmbUpper.SelectedItem = xNode.Attributes["upper"].InnerText.Replace("s", "#").Replace("f", "b");
 			// NumericUpDown throws if the saved duration lies outside 10..10000.

@@ -347,7 +347,7 @@ namespace AudioAssembly
 				case 0:	// Volume
 					// Applies the scaled input to the bar first, then sends the bar's value, which
 					// stays within the 0-127 range of a MIDI data byte.
-					mbVolume.ScaleData = newdata;
+					mbVolume.Value = newdata.Rescale( mbVolume.Minimum, mbVolume.Maximum );
 
 					if( track != null )
 					{
@@ -357,7 +357,7 @@ namespace AudioAssembly
 					}
 					break;
 				case 1:	// Pan
-					mbPan.ScaleData = newdata;
+					mbPan.Value = newdata.Rescale( mbPan.Minimum, mbPan.Maximum );
 
 					if( track != null )
 					{
@@ -365,7 +365,7 @@ namespace AudioAssembly
 					}
 					break;
 				case 2:	// Modulation
-					mbModulation.ScaleData = newdata;
+					mbModulation.Value = newdata.Rescale( mbModulation.Minimum, mbModulation.Maximum );
 
 					if( track != null )
 					{
@@ -373,7 +373,7 @@ namespace AudioAssembly
 					}
 					break;
 				case 3:	// Reverb
-					mbReverb.ScaleData = newdata;
+					mbReverb.Value = newdata.Rescale( mbReverb.Minimum, mbReverb.Maximum );
 
 					if( track != null )
 					{
@@ -381,7 +381,7 @@ namespace AudioAssembly
 					}
 					break;
 				case 4:	// Pitch bend
-					mbPitchBend.ScaleData = newdata;
+					mbPitchBend.Value = newdata.Rescale( mbPitchBend.Minimum, mbPitchBend.Maximum );
 
 					if( track != null )
 					{

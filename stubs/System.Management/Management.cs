@@ -1,6 +1,7 @@
 // Stand-in for WMI (System.Management), a Windows service this machine lacks. It answers the one
 // query the program makes, "SELECT * From Win32_LogicalDisk [WHERE DriveType=N]", from this
-// machine's drives; each ManagementObject carries the Name and DriveType of one drive.
+// machine's drives; each ManagementObject carries the Name and DriveType of one drive. Like
+// Windows' "C:", a Name is the drive's root without its last separator: "" for "/".
 using System.Collections;
 using System.IO;
 
@@ -19,7 +20,7 @@ namespace System.Management
 			{
 				int type = Win32Type(drive.DriveType);
 				if(where < 0 || type == int.Parse(query.Substring(where + 10).Trim()))
-					found.Add(new ManagementObject(drive.Name.Length > 1 ? drive.Name.TrimEnd('/', '\\') : drive.Name, type));
+					found.Add(new ManagementObject(drive.Name.TrimEnd('/', '\\'), type));
 			}
 			return new ManagementObjectCollection(found);
 		}
