@@ -41,12 +41,12 @@ namespace CameraAssembly
 		{
 			this.cbMotion = new CheckBox();
 			this.cbTransmit = new CheckBox();
-			this.nudFrameRate = NewNumber(1, 24, 0);
-			this.nudInterval = NewNumber(1, 100, 0);
-			this.nudBlend = NewNumber(0.01m, 1, 2);
-			this.nudThreshold = NewNumber(1, 1530, 0);
-			this.nudChange = NewNumber(0.01m, 100, 2);
-			this.nudGranularity = NewNumber(1, 16, 0);
+			this.nudFrameRate = NewNumber("nudFrameRate", 1, 24, 0);
+			this.nudInterval = NewNumber("nudInterval", 1, 100, 0);
+			this.nudBlend = NewNumber("nudBlend", 0.01m, 1, 2);
+			this.nudThreshold = NewNumber("nudThreshold", 1, 1530, 0);
+			this.nudChange = NewNumber("nudChange", 0.01m, 100, 2);
+			this.nudGranularity = NewNumber("nudGranularity", 1, 16, 0);
 			this.cmbFlip = new ComboBox();
 			this.lblScheme = new Label();
 			this.btnOK = new Button();
@@ -67,6 +67,7 @@ namespace CameraAssembly
 			AddRow("Flip", this.cmbFlip);
 			AddRow(null, this.lblScheme);
 
+			this.btnOK.Name = "btnOK";
 			this.btnOK.Text = "OK";
 			this.btnOK.Location = new Point(104, rowtop + 8);
 			this.btnOK.Click += new EventHandler(this.btnOK_Click);
@@ -85,9 +86,10 @@ namespace CameraAssembly
 			this.Text = "Camera Settings";
 		}
 
-		private static NumericUpDown NewNumber(decimal min, decimal max, int decimals)
+		private static NumericUpDown NewNumber(string name, decimal min, decimal max, int decimals)
 		{
 			NumericUpDown nud = new NumericUpDown();
+			nud.Name = name;
 			nud.Minimum = min;
 			nud.Maximum = max;
 			nud.DecimalPlaces = decimals;
