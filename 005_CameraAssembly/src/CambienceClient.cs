@@ -214,6 +214,11 @@ namespace CameraAssembly
 			{
 				RemoteCameraAdded(rc);
 			}
+			// The regions the camera found on subscribing came before its handlers.
+			foreach(RemoteRegion rr in rc.Regions)
+			{
+				newcam_RemoteRegionAdded(rr);
+			}
 		}
 		private void Instance_UserRemoved(DictionaryUser user)
 		{

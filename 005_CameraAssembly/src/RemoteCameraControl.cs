@@ -395,8 +395,6 @@ namespace CameraAssembly {
 					client.RemoteCameraRemoved += new RemoteCameraEventHandler(client_RemoteCameraRemoved);
 					foreach (RemoteCamera cam in client.RemoteCameras) {
 						client_RemoteCameraAdded(cam);
-						foreach (RemoteRegion reg in cam.Regions)
-							cam_RemoteRegionAdded(reg);
 					}
 				}
 			}
@@ -453,6 +451,9 @@ namespace CameraAssembly {
 			TreeNode node=CameraToNode(cam);
 			tvItems.Nodes.Add(node);
 			hCameraNodes.Add(cam,node);
+			// The regions the camera found on subscribing came before this.
+			foreach (RemoteRegion reg in cam.Regions)
+				cam_RemoteRegionAdded(reg);
 		}
 
 		private void client_RemoteCameraRemoved(RemoteCamera cam) {

@@ -148,6 +148,19 @@ namespace Tests.Camera
 			return null;
 		}
 
+		/// <summary>
+		/// One tree for all tests: it stays subscribed to the client, as in the program.
+		/// </summary>
+		static TreeView Tree()
+		{
+			if (rcc == null)
+			{
+				rcc = new RemoteCameraControl();
+				form.Controls.Add(rcc);
+			}
+			return Find<TreeView>(rcc, "tvItems");
+		}
+
 		RemoteCamera LocalCamera
 		{
 			get { return RemoteCamera.FromID(DictionaryServer.Instance.LocalUser.Computer); }
@@ -295,13 +308,7 @@ namespace Tests.Camera
 		public void TheRemoteTreeListsTheLocalCameraWithItsRegionsAndPreviewsIt()
 		{
 			CameraRegion reg = Draw(10, 10, 60, 50);
-			// one tree for all tests: it stays subscribed to the client, as in the program
-			if (rcc == null)
-			{
-				rcc = new RemoteCameraControl();
-				form.Controls.Add(rcc);
-			}
-			TreeView tree = Find<TreeView>(rcc, "tvItems");
+			TreeView tree = Tree();
 
 			TreeNode camera = tree.Nodes[0];
 			Assert.Same(LocalCamera, camera.Tag);
@@ -443,14 +450,19 @@ namespace Tests.Camera
 			region["samplecenter"] = new Point(20, 20);
 			region["sampledirection"] = Point.Empty;
 			string path = "/cambience/camera/PEERPC/region/" + id;
-			peer.Add("/cambience/user/PEERPC", user);
+			TreeView tree = Tree();
 			peer.Add(path, region);
+			peer.Add("/cambience/user/PEERPC", user);
 			Wait(delegate { return RemoteRegion.FromID(id) != null; });
 
 			RemoteRegion rr = RemoteRegion.FromID(id);
 			Assert.Same(RemoteCamera.FromID("PEERPC"), rr.Parent);
 			Assert.Equal("peer at there on PEERPC", rr.Parent.ToString());
 			Assert.Equal("Hall", rr.Caption);
+			// the region was there before its camera: the tree lists it all the same
+			foreach (TreeNode node in tree.Nodes)
+				if (node.Tag == rr.Parent)
+					Assert.Equal("Hall", node.Nodes[0].Text);
 			peer[path + ".sampleactive"] = 300;
 			Wait(delegate { return 300.Equals(rr["sampleactive"]); });
 			Assert.Equal(300, rr["sampleactive"]);
