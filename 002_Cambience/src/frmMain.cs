@@ -1040,7 +1040,7 @@ namespace Cambience
 
 		private void miViewLog_Click(object sender, EventArgs e)
 		{
-			System.Diagnostics.Process.Start("notepad", Application.StartupPath.TrimEnd('\\') + "\\log.txt");
+			System.Diagnostics.Process.Start("notepad", "\"" + Application.StartupPath.TrimEnd('\\') + "\\log.txt\"");
 		}
 
 		private void miMonitor_Click(object sender, EventArgs e)
