@@ -806,8 +806,10 @@ namespace Cambience
 
 		private void miHide_Click(object sender, EventArgs e)
 		{
-			WindowState = FormWindowState.Minimized;
+			// The taskbar flag goes first: under Mono it recreates the window, which would
+			// otherwise come back unminimized.
 			ShowInTaskbar = false;
+			WindowState = FormWindowState.Minimized;
 		}
 
 		private void miExit_Click(object sender, EventArgs e)
@@ -827,6 +829,10 @@ namespace Cambience
 
 		private void frmMain_Load(object sender, EventArgs e)
 		{
+			/* ONLY AT START: MONO RAISES LOAD AGAIN WHEN HIDE RECREATES THE WINDOW */
+
+			Load -= new EventHandler(frmMain_Load);
+
 			/* ADD THE FIRST ECOLOGY */
 
 			ecologyManager.AddEcology();
