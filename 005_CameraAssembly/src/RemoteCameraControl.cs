@@ -542,12 +542,12 @@ namespace CameraAssembly {
 		}
 
 		/// <summary>
-		/// Stops the previous camera's image feed and frame handler before the next selection.
-		/// Together with AfterSelect this keeps at most one camera subscribed.
+		/// Stops the previous camera's image feed, unless an ecology item shows it, and its frame
+		/// handler before the next selection.
 		/// </summary>
 		private void tvItems_BeforeSelect(object sender, TreeViewCancelEventArgs e) {
 			if(curcam!=null) {
-				curcam.SubscribeImage=false;
+				curcam.SubscribeImage=curcam.IsInUse;
 				curcam.FrameUpdated-=new RemoteCameraEventHandler(rc_FrameUpdated);
 			}
 			if(curreg!=null) {

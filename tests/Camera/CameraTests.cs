@@ -352,8 +352,14 @@ namespace Tests.Camera
 			CameraItem item = new CameraItem();
 			disposables.Add(item);
 			item.Camera = LocalCamera;
+			LocalCamera.IsInUse = true;
 			Form window = (Form)typeof(CameraItem).GetField("camwnd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(item);
+			// the tree's preview of this camera is closed: the item keeps receiving its pictures
+			Tree().SelectedNode = Tree().Nodes[0];
+			Find<Button>(rcc, "btnClose").PerformClick();
+			Image before = LocalCamera.Frame;
 			Capture(1);
+			Assert.NotSame(before, LocalCamera.Frame);
 			Assert.Same(LocalCamera.Frame, ((PictureBox)window.Controls[0]).Image);
 
 			Find<CheckBox>(item, "cbLock").Checked = true;
