@@ -42,9 +42,15 @@ namespace Collabrary
 	public class PhotoClass : Photo
 	{
 		internal Bitmap bitmap;
+		IntPtr hbitmap = IntPtr.Zero;
 
 		public PhotoClass()
 		{
+		}
+
+		~PhotoClass()
+		{
+			Changed();
 		}
 
 		internal PhotoClass(Bitmap bitmap)
@@ -54,7 +60,29 @@ namespace Collabrary
 
 		public int Width { get { return bitmap == null ? 0 : bitmap.Width; } }
 		public int Height { get { return bitmap == null ? 0 : bitmap.Height; } }
-		public IntPtr Hbitmap { get { return bitmap.GetHbitmap(); } }
+
+		/// <summary>
+		/// The photo's own bitmap handle: made on first use, freed when the picture changes or the
+		/// photo goes.
+		/// </summary>
+		public IntPtr Hbitmap
+		{
+			get
+			{
+				if (hbitmap == IntPtr.Zero) hbitmap = bitmap.GetHbitmap();
+				return hbitmap;
+			}
+		}
+
+		void Changed()
+		{
+			if (hbitmap != IntPtr.Zero) GdipDisposeImage(hbitmap);
+			hbitmap = IntPtr.Zero;
+		}
+
+		// Under Mono a bitmap handle is a GDI+ image.
+		[DllImport("gdiplus.dll")]
+		static extern int GdipDisposeImage(IntPtr image);
 
 		public IPhoto Copy(int x, int y, int width, int height, PhotoCopyStyle style)
 		{
@@ -69,6 +97,7 @@ namespace Collabrary
 		{
 			Bitmap src = ((PhotoClass)source).bitmap;
 			if (src == null) return;
+			Changed();
 			if (bitmap == null)
 			{
 				bitmap = new Bitmap(src.Width, src.Height, PixelFormat.Format32bppArgb);
@@ -86,6 +115,7 @@ namespace Collabrary
 
 		public void Flip(bool vertical, bool horizontal)
 		{
+			Changed();
 			if (vertical && horizontal) bitmap.RotateFlip(RotateFlipType.RotateNoneFlipXY);
 			else if (vertical) bitmap.RotateFlip(RotateFlipType.RotateNoneFlipY);
 			else if (horizontal) bitmap.RotateFlip(RotateFlipType.RotateNoneFlipX);
@@ -98,6 +128,7 @@ namespace Collabrary
 		{
 			byte[] a = Bits(bitmap), b = Bits(((PhotoClass)other).bitmap);
 			if (a.Length != b.Length) throw new ArgumentException("The photos differ in size.");
+			Changed();
 			for (int i = 0; i < a.Length; i++)
 				if (i % 4 != 3) a[i] = (byte)Math.Abs(a[i] - b[i]);
 			BitmapData bd = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
@@ -116,6 +147,7 @@ namespace Collabrary
 
 		public void Resize(int width, int height, bool smooth)
 		{
+			Changed();
 			Bitmap resized = new Bitmap(width, height, PixelFormat.Format32bppArgb);
 			if (bitmap != null)
 				using (Graphics g = Graphics.FromImage(resized))
@@ -125,6 +157,7 @@ namespace Collabrary
 
 		public void PasteBitmapData(int scan0, int width, int height, int stride)
 		{
+			Changed();
 			using (Bitmap b = new Bitmap(width, height, stride, PixelFormat.Format24bppRgb, new IntPtr(scan0)))
 				bitmap = b.Clone(new Rectangle(0, 0, width, height), PixelFormat.Format32bppArgb);
 		}
