@@ -397,6 +397,10 @@ namespace CambienceEcology
 
             tp.Controls.Remove(ce);
             ce.Dispose();
+            // Selecting a neighbour first keeps the next tab's page shown: removing the selected
+            // page itself can leave the one selected after it hidden.
+            if (tcMain.SelectedTab == tp)
+                tcMain.SelectedIndex = (tcMain.SelectedIndex == 0) ? 1 : tcMain.SelectedIndex - 1;
             tcMain.TabPages.Remove(tp);
         }
 

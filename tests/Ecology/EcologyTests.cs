@@ -180,14 +180,12 @@ namespace Tests.Ecology
 			Assert.False(manager.LoadEcology(new FileInfo(file + ".missing")));
 		}
 
-		[Fact]
-		public void ClosingAModifiedUnsavedEcologyAsksToSave()
+		/// <summary>
+		/// Answers the next dialog that opens during action with the given result, and returns
+		/// its title.
+		/// </summary>
+		string Answer(DialogResult result, Action action)
 		{
-			CustomEcology eco = manager.CurrentEcology;
-			Add(eco, 40, 40);
-			Assert.True(eco.IsModified);
-			Assert.Null(eco.File);
-
 			string asked = null;
 			Timer t = new Timer();
 			t.Interval = 50;
@@ -198,18 +196,39 @@ namespace Tests.Ecology
 					{
 						asked = f.Text;
 						t.Stop();
-						f.DialogResult = DialogResult.Cancel;
+						f.DialogResult = result;
 						f.Close();
 						break;
 					}
 			};
 			t.Start();
-			manager.Close();
+			action();
 			t.Dispose();
+			return asked;
+		}
 
-			Assert.Equal("Save Changes?", asked);
+		[Fact]
+		public void ClosingAModifiedUnsavedEcologyAsksToSave()
+		{
+			CustomEcology eco = manager.CurrentEcology;
+			PassItem item = Add(eco, 40, 40);
+			Assert.True(eco.IsModified);
+			Assert.Null(eco.File);
+
+			Assert.Equal("Save Changes?", Answer(DialogResult.Cancel, manager.Close));
 			Assert.Same(eco, manager.CurrentEcology);
 			Assert.Equal(1, eco.ItemCount);
+
+			// a second tab: closing the first without saving shows the other one
+			manager.AddEcology();
+			CustomEcology other = manager.CurrentEcology;
+			((TabControl)other.Parent.Parent).SelectedIndex = 0;
+			bool closed = false;
+			item.Closed += delegate { closed = true; };
+			Assert.Equal("Save Changes?", Answer(DialogResult.No, manager.Close));
+			Assert.True(closed);
+			Assert.Same(other, manager.CurrentEcology);
+			Assert.True(other.Parent.Visible);
 		}
 
 		[Fact]
