@@ -181,20 +181,19 @@ namespace Tests.Ecology
 		}
 
 		/// <summary>
-		/// Answers the next dialog that opens during action with the given result, and returns
-		/// its title.
+		/// Answers the "Save Changes?" dialog if it opens during action; true when it did.
 		/// </summary>
-		string Answer(DialogResult result, Action action)
+		static bool Answer(DialogResult result, Action action)
 		{
-			string asked = null;
+			bool asked = false;
 			Timer t = new Timer();
 			t.Interval = 50;
 			t.Tick += delegate
 			{
 				foreach(Form f in Application.OpenForms)
-					if(f != form)
+					if(f.Text == "Save Changes?")
 					{
-						asked = f.Text;
+						asked = true;
 						t.Stop();
 						f.DialogResult = result;
 						f.Close();
@@ -215,7 +214,7 @@ namespace Tests.Ecology
 			Assert.True(eco.IsModified);
 			Assert.Null(eco.File);
 
-			Assert.Equal("Save Changes?", Answer(DialogResult.Cancel, manager.Close));
+			Assert.True(Answer(DialogResult.Cancel, manager.Close));
 			Assert.Same(eco, manager.CurrentEcology);
 			Assert.Equal(1, eco.ItemCount);
 
@@ -225,7 +224,7 @@ namespace Tests.Ecology
 			((TabControl)other.Parent.Parent).SelectedIndex = 0;
 			bool closed = false;
 			item.Closed += delegate { closed = true; };
-			Assert.Equal("Save Changes?", Answer(DialogResult.No, manager.Close));
+			Assert.True(Answer(DialogResult.No, manager.Close));
 			Assert.True(closed);
 			Assert.Same(other, manager.CurrentEcology);
 			Assert.True(other.Parent.Visible);
