@@ -302,6 +302,8 @@ namespace Tests.Camera
 			Assert.Contains("framerate:12;", saved.Replace(" ", ""));
 			Assert.Contains("pixelthresh:100;", saved.Replace(" ", ""));
 			server.NoiseThreshold = 64;
+			// an interval of 0 would divide by zero in the task and stop motion detection
+			Assert.Throws<Exception>(delegate { server.FrameTransmitInterval = 0; });
 		}
 
 		[Fact]
