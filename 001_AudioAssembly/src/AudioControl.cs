@@ -76,6 +76,7 @@ namespace AudioAssembly
 			// The folder is created before the first tree build, so the SFX library favourite is
 			// shown from the start.
 			if (!diSound.Exists) diSound.Create();
+			diSound.Refresh();
 			// The music folder the tab opens on may not exist yet either.
 			DirectoryInfo diMusic = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic));
 			if (!diMusic.Exists) diMusic.Create();
@@ -297,7 +298,7 @@ namespace AudioAssembly
 			this.lblDetails.ForeColor = System.Drawing.Color.Black;
 			this.lblDetails.Location = new System.Drawing.Point(24, 37);
 			this.lblDetails.Name = "lblDetails";
-			this.lblDetails.Size = new System.Drawing.Size(160, 11);
+			this.lblDetails.Size = new System.Drawing.Size(160, 13);
 			this.lblDetails.TabIndex = 54;
 			this.lblDetails.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			this.toolTip.SetToolTip(this.lblDetails, "Details about preview file.");
@@ -310,7 +311,7 @@ namespace AudioAssembly
 			this.lblTime.ForeColor = System.Drawing.Color.Black;
 			this.lblTime.Location = new System.Drawing.Point(136, 23);
 			this.lblTime.Name = "lblTime";
-			this.lblTime.Size = new System.Drawing.Size(48, 11);
+			this.lblTime.Size = new System.Drawing.Size(48, 13);
 			this.lblTime.TabIndex = 53;
 			this.lblTime.TextAlign = System.Drawing.ContentAlignment.TopCenter;
 			this.toolTip.SetToolTip(this.lblTime, "Duration of sound file.");

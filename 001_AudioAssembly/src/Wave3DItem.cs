@@ -661,11 +661,12 @@ namespace AudioAssembly
 			pbLoop.Image=Audio.Loop?iLoop:iOneshot;
 
 			// ScaleData is rebuilt with the current duration and position but keeps the existing
-			// Source, so hooks wired to it still see the same source.
+			// Source, so hooks wired to it still see the same source. The last position is
+			// Duration-1, as in the Audio setter.
 			mbPosition.ScaleData = new ScaledValue(
 				mbPosition.ScaleData.Source,
 				0,
-				Audio.Duration,
+				Audio.Duration-1,
 				0,
 				Audio.PlayPosition);
 		}

@@ -604,8 +604,8 @@ namespace AudioAssembly
 
                 // The position hook's scale is rebuilt on every state refresh so its range follows
                 // the current file's duration. The existing Source is kept so any link through it
-                // survives.
-                this.mbPosition.ScaleData = new ScaledValue(this.mbPosition.ScaleData.Source, 0, Audio.Duration, 0, Audio.PlayPosition);
+                // survives. The last position is Duration - 1, as in the Audio setter.
+                this.mbPosition.ScaleData = new ScaledValue(this.mbPosition.ScaleData.Source, 0, Audio.Duration - 1, 0, Audio.PlayPosition);
 			}
 		}
         private bool ReplaceSound(FileInfo oldfile)

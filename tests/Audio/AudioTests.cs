@@ -252,9 +252,12 @@ namespace Tests.Audio
 			Drive(w, 0).Send(1);
 			Assert.True(snd.IsPlaying());
 			Assert.Equal(1.0, state.Last);
-			Drive(w, 1).Send(0.5);
+			Probe seek = Drive(w, 1);
+			seek.Send(0.5);
 			Assert.InRange(snd.PlayPosition, 44000, 44200);
 			Assert.InRange(pos.Last, 0.49, 0.51);
+			seek.Send(1);		// the last byte, not past it
+			Assert.Equal(1.0, pos.Last);
 			Drive(w, 2).Send(0.5);
 			Drive(w, 3).Send(0);
 			Drive(w, 4).Send(1);
