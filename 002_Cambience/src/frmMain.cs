@@ -851,7 +851,12 @@ namespace Cambience
 				System.Windows.Forms.MessageBox.Show(this, "The Cambience server's IP address has been copied to the clipboard.", "IP Address Copied", MessageBoxButtons.OK, MessageBoxIcon.Information);
 			}
 			if (e.StatusBarPanel == sbpUsers) {
-				Sidebar.SelectedIndex = 0;
+				// The camera module puts its tab first, so the users' tab is found by its name.
+				foreach (TabPage tab in Sidebar.TabPages) {
+					if (tab.Text == "Users") {
+						Sidebar.SelectedTab = tab;
+					}
+				}
 			}
 		}
 
