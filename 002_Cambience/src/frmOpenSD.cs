@@ -27,10 +27,8 @@ namespace Cambience
 
 			/* FILL IN THE KNOWN HOSTS */
 
-			if (Settings.GetSetting("urls") != null) {
-				foreach (string url in Settings.GetTokenArrayList("urls", ",")) {
-					cbHost.Items.Add(url);
-				}
+			foreach (string url in Settings.GetTokenArrayList("urls", ",")) {
+				cbHost.Items.Add(url);
 			}
 			if (cbHost.Items.Count > 0) {
 				cbHost.SelectedIndex = 0;
