@@ -426,6 +426,17 @@ namespace Tests.Camera
 			}
 		}
 
+		/// <summary>
+		/// The region captions under a camera's node, or null while it has no node.
+		/// </summary>
+		static string Listed(TreeView tree, string camid)
+		{
+			foreach (TreeNode node in tree.Nodes)
+				if (((RemoteCamera)node.Tag).ID == camid)
+					return node.Nodes.Count > 0 ? node.Nodes[0].Text : "";
+			return null;
+		}
+
 		[Fact]
 		public void TwoInstancesSeeEachOthersCameraAndRegions()
 		{
@@ -434,6 +445,10 @@ namespace Tests.Camera
 			Environment.SetEnvironmentVariable("GROUPLAB_PORT", ((IPEndPoint)probe.LocalEndpoint).Port.ToString());
 			probe.Stop();
 			CameraRegion mine = Draw(10, 10, 60, 50);
+			// as in the program, what arrives from the network is handed to the window's thread
+			Form sync = new Form();
+			IntPtr handle = sync.Handle;
+			DictionaryServer.Instance.Parent = sync;
 			sd.Url = "tcp://localhost:cambience";
 			sd.Open(true);
 			SharedDictionary peer = new SharedDictionary();
@@ -459,18 +474,15 @@ namespace Tests.Camera
 			region["sampledirection"] = Point.Empty;
 			string path = "/cambience/camera/PEERPC/region/" + id;
 			TreeView tree = Tree();
+			// the region is written before its user: the camera finds it when it is made
 			peer.Add(path, region);
 			peer.Add("/cambience/user/PEERPC", user);
-			Wait(delegate { return RemoteRegion.FromID(id) != null; });
+			Wait(delegate { return Listed(tree, "PEERPC") == "Hall"; });
 
 			RemoteRegion rr = RemoteRegion.FromID(id);
 			Assert.Same(RemoteCamera.FromID("PEERPC"), rr.Parent);
 			Assert.Equal("peer at there on PEERPC", rr.Parent.ToString());
-			Assert.Equal("Hall", rr.Caption);
-			// the region was there before its camera: the tree lists it all the same
-			foreach (TreeNode node in tree.Nodes)
-				if (node.Tag == rr.Parent)
-					Assert.Equal("Hall", node.Nodes[0].Text);
+			Assert.Equal("Hall", Listed(tree, "PEERPC"));
 			peer[path + ".sampleactive"] = 300;
 			Wait(delegate { return 300.Equals(rr["sampleactive"]); });
 			Assert.Equal(300, rr["sampleactive"]);
@@ -478,10 +490,13 @@ namespace Tests.Camera
 
 			peer.Remove(path);
 			peer.Remove("/cambience/user/PEERPC");
-			Wait(delegate { return RemoteCamera.FromID("PEERPC") == null; });
+			Wait(delegate { return Listed(tree, "PEERPC") == null && DictionaryServer.Instance.GetUser("PEERPC") == null; });
+			Assert.Null(RemoteCamera.FromID("PEERPC"));
 			Assert.Null(RemoteRegion.FromID(id));
 			peer.Close(true);
 			sd.Close(true);
+			DictionaryServer.Instance.Parent = null;
+			sync.Dispose();
 		}
 	}
 }
