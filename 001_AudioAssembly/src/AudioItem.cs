@@ -807,7 +807,7 @@ namespace AudioAssembly
 			cmbFade.SelectedIndex = cmbFade.Items.IndexOf(xNode.Attributes["transition"].InnerText);
 
 			// Playback resumes through the play button handler, so hook 0 reports playing as well.
-			if( bool.Parse( xNode.Attributes["playing"].InnerText ) )
+			if( Audio != null && bool.Parse( xNode.Attributes["playing"].InnerText ) )
 				btnPlay_Click(null,new EventArgs());
 		}
 

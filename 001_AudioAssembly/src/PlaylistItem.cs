@@ -589,6 +589,9 @@ namespace AudioAssembly
 					Audio.Recycle();
 					this.Audio = null;
 				}
+				// null only drops the track.
+				if(value == null)
+					return;
 			
 				try
 				{
@@ -1177,7 +1180,7 @@ namespace AudioAssembly
 			
 			// Simulates a click so the play button state, the player window and hook 4 all update
 			// together.
-			if(bool.Parse(xNode.Attributes["playing"].InnerText))
+			if(Audio != null && bool.Parse(xNode.Attributes["playing"].InnerText))
 				this.btnPlay_Click(null, new System.EventArgs());
 		}
 

@@ -842,6 +842,7 @@ namespace AudioAssembly
 
 		private void mbPan_Updated(object sender, ScaledValue newdata)
 		{
+			if(Audio!=null)
 			Audio.MoveTo(
 				(float)newdata.Value,
 				0,
@@ -851,6 +852,7 @@ namespace AudioAssembly
 
 		private void mbFade_Updated(object sender, ScaledValue newdata)
 		{
+			if(Audio!=null)
 			Audio.MoveTo(
 				(float)mbPan.Value,
 				0,
@@ -1018,7 +1020,7 @@ namespace AudioAssembly
 			this.cmbFade.SelectedIndex=cmbFade.Items.IndexOf(xNode.Attributes["transition"].InnerText);
 
 			// Start playback
-			if(bool.Parse(xNode.Attributes["playing"].InnerText))
+			if(Audio!=null && bool.Parse(xNode.Attributes["playing"].InnerText))
 				btnPlay_Click(null, new EventArgs());
 		}
 

@@ -728,7 +728,7 @@ namespace AudioAssembly
         }
         private void mbPan_Updated(object sender, ScaledValue newdata)
         {
-            this.Audio.ShiftTo((int)newdata.Value, this.FadeSpeed);
+            if (Audio != null) this.Audio.ShiftTo((int)newdata.Value, this.FadeSpeed);
         }
         private void mbFreq_Updated(object sender, ScaledValue newdata)
         {
@@ -882,7 +882,7 @@ namespace AudioAssembly
 
             // Playback is resumed by simulating a Play click, after all the other settings are in
             // place.
-            if (bool.Parse(xNode.Attributes["playing"].InnerText)) btnPlay_Click(null, new EventArgs());
+            if (Audio != null && bool.Parse(xNode.Attributes["playing"].InnerText)) btnPlay_Click(null, new EventArgs());
         }
         #endregion
 
