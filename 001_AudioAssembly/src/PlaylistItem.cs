@@ -536,13 +536,14 @@ namespace AudioAssembly
 					StreamReader baseReader = fiPlaylist.OpenText();
 					string headertest = baseReader.ReadToEnd();
 					// One path per line. Trim removes a trailing '\r' from CRLF files and
-					// surrounding spaces. Blank lines are skipped.
+					// surrounding spaces. Blank lines are skipped. A relative path is taken from
+					// the playlist's folder.
 					foreach(string record in headertest.Split('\n'))
 					{
 						if(record.Trim() == "")
 							continue;
 
-						FileInfo fi = new FileInfo(record.Trim());
+						FileInfo fi = new FileInfo(Path.Combine(fiPlaylist.DirectoryName, record.Trim()));
 						alFiles.Add(fi);
 					}
 					baseReader.Close();
@@ -616,11 +617,12 @@ namespace AudioAssembly
 				return playindex;
 			}
 			// The value wraps modulo the track count. Tracks that fail to load are skipped by
-			// moving forward one index at a time until one loads.
+			// moving forward one index at a time until one loads or each has been tried.
 			set
 			{
 				player.lvList.Items[playindex].ImageIndex = 0;
 				playindex = value%alFiles.Count;
+				int tries = 0;
 				do
 				{
 					try
@@ -634,7 +636,7 @@ namespace AudioAssembly
 					{
 						playindex = (playindex+1)%alFiles.Count;
 					}
-				}while(Audio == null);								// We didn't find anything we could use in the list.
+				}while(Audio == null && ++tries < alFiles.Count);								// We didn't find anything we could use in the list.
 
 				// The pause image on the play button is the record that playback is running. The
 				// new track continues playing only if the old one was playing.
@@ -796,6 +798,7 @@ namespace AudioAssembly
 		public void NextTrack()
 		{
 			player.lvList.Items[playindex].ImageIndex = 0;
+			int tries = 0;
 			do
 			{
 				// Advances with wraparound and skips files that throw on load. The next index is
@@ -809,7 +812,7 @@ namespace AudioAssembly
 				catch																	// If we fail to load this file, then go to the next...
 				{
 				}
-			}while(Audio == null);								// We didn't find anything we could use in the list.
+			}while(Audio == null && ++tries < alFiles.Count);								// We didn't find anything we could use in the list.
 
 			if(pbPlay.Image == iPause)
 			{
@@ -823,6 +826,7 @@ namespace AudioAssembly
 		public void PreviousTrack()
 		{
 			player.lvList.Items[playindex].ImageIndex = 0;
+			int tries = 0;
 			do
 			{
 				// C# % keeps the sign of the left operand, so index 0 is first lifted to Count.
@@ -838,7 +842,7 @@ namespace AudioAssembly
 				catch																	// If we fail to load this file, then go to the next...
 				{
 				}
-			}while(Audio == null);								// We didn't find anything we could use in the list.
+			}while(Audio == null && ++tries < alFiles.Count);								// We didn't find anything we could use in the list.
 
 			if(pbPlay.Image == iPause)
 			{

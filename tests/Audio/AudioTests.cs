@@ -352,6 +352,16 @@ namespace Tests.Audio
 		}
 
 		[Fact]
+		public void PlaylistPathsAreTakenFromItsFolderAndMissingTracksEndTheSearch()
+		{
+			File.WriteAllText(F("rel.m3u"), "#EXTM3U\nmono.wav\n");
+			File.WriteAllText(F("gone.m3u"), "nothere.wav\n");
+			PlaylistItem p = Add<PlaylistItem>("rel.m3u");
+			Assert.Equal("mono.wav", ((TextBox)Get(Get(p, "player"), "txtNowPlaying")).Text);
+			Assert.ThrowsAny<Exception>(() => p.AudioFile = F("gone.m3u"));
+		}
+
+		[Fact]
 		public void InstrumentTurnsItsInputIntoNotesOnItsTrack()
 		{
 			new MidiControl().Dispose();
