@@ -24,7 +24,7 @@ namespace ToolAssembly
         private PictureBox pbMax;
         private ArrayList alAdjacent = new ArrayList();
         private MagnitudeBar mbOutput;
-        private StatisticOperation currentop = StatisticOperation.Maximum;
+        private StatisticOperation currentop;
 
 		/// <summary> 
 		/// Required designer variable.
@@ -289,8 +289,8 @@ namespace ToolAssembly
             get { return currentop; }
             set
             {
-                // Setting the same operation returns early, which keeps the constructor's initial
-                // Maximum from recalculating or notifying.
+                // Setting the same operation returns early. currentop starts as Minimum, so the
+                // constructor's Maximum runs the whole setter and shows its icon.
                 if (currentop == value) return;
                 currentop = value;
 

@@ -460,12 +460,14 @@ namespace ToolAssembly
             // ToXML.
             cycleGraph1.SetLevel( 0, double.Parse( xNode.Attributes["level1"].InnerText ) );
             cycleGraph1.SetLevel( 1, double.Parse( xNode.Attributes["level2"].InnerText ) );
+            // Up then down again, so each boundary is set once its neighbours no longer clamp it.
             cycleGraph1.SetBoundary( 0, double.Parse( xNode.Attributes["pos1"].InnerText ) );
             cycleGraph1.SetBoundary( 1, double.Parse( xNode.Attributes["pos2"].InnerText ) );
-            cycleGraph1.SetBoundary( 0, double.Parse( xNode.Attributes["pos1"].InnerText ) );
-            cycleGraph1.SetBoundary( 3, double.Parse( xNode.Attributes["pos4"].InnerText ) );
             cycleGraph1.SetBoundary( 2, double.Parse( xNode.Attributes["pos3"].InnerText ) );
             cycleGraph1.SetBoundary( 3, double.Parse( xNode.Attributes["pos4"].InnerText ) );
+            cycleGraph1.SetBoundary( 2, double.Parse( xNode.Attributes["pos3"].InnerText ) );
+            cycleGraph1.SetBoundary( 1, double.Parse( xNode.Attributes["pos2"].InnerText ) );
+            cycleGraph1.SetBoundary( 0, double.Parse( xNode.Attributes["pos1"].InnerText ) );
             // The degree goes through double before becoming decimal. A saved value outside 0.1–2
             // makes the NumericUpDown throw.
             nudDegree.Value = (decimal)( double.Parse( xNode.Attributes["degree"].InnerText ) );

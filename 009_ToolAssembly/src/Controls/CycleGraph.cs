@@ -283,6 +283,32 @@ namespace ToolAssembly.Controls
             base.OnSizeChanged(e);
         }
 
+        /// <summary>
+        /// Places the limits and levels in pixels and the strips a drag can grab them by. The top
+        /// level is grabbed between limit 1 and 2, the bottom one on the wider outer segment.
+        /// </summary>
+        private void UpdateClickBounds()
+        {
+            for (int i = 0; i < limit.Length; i++)
+            {
+                drawlimit[i] = (int)(hrange.Minimum + limit[i] * hrange.Range);
+                draglimit[i] = new Rectangle(drawlimit[i] - 2, (int)vrange.Minimum, 5, (int)vrange.Range + 1);
+            }
+            for (int i = 0; i < level.Length; i++)
+            {
+                drawlevel[i] = (int)(vrange.Minimum + level[i] * vrange.Range);
+            }
+            if (drawlimit[0] - (int)hrange.Minimum >= (int)hrange.Maximum - drawlimit[3])
+            {
+                draglevel[0] = new Rectangle((int)hrange.Minimum, drawlevel[0] - 2, drawlimit[0] - (int)hrange.Minimum, 5);
+            }
+            else
+            {
+                draglevel[0] = new Rectangle(drawlimit[3], drawlevel[0] - 2, (int)hrange.Maximum - drawlimit[3], 5);
+            }
+            draglevel[1] = new Rectangle(drawlimit[1], drawlevel[1] - 2, drawlimit[2] - drawlimit[1], 5);
+        }
+
         private void ThresholdGraph_MouseMove(object sender, MouseEventArgs e)
         {
             Point p = new Point(e.X, e.Y);

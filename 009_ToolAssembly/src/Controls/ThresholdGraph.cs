@@ -234,6 +234,25 @@ namespace ToolAssembly.Controls
             base.OnSizeChanged(e);
         }
 
+        /// <summary>
+        /// Places the limits and levels in pixels and the strips a drag can grab them by. The
+        /// range is 0..1, so a value maps to min + value * range of the pixel span.
+        /// </summary>
+        private void UpdateClickBounds()
+        {
+            for (int i = 0; i < limit.Length; i++)
+            {
+                drawlimit[i] = (int)(hrange.Minimum + limit[i] * hrange.Range);
+                draglimit[i] = new Rectangle(drawlimit[i] - 2, (int)vrange.Minimum, 5, (int)vrange.Range + 1);
+            }
+            for (int i = 0; i < level.Length; i++)
+            {
+                drawlevel[i] = (int)(vrange.Minimum + level[i] * vrange.Range);
+            }
+            draglevel[0] = new Rectangle((int)hrange.Minimum, drawlevel[0] - 2, drawlimit[0] - (int)hrange.Minimum, 5);
+            draglevel[1] = new Rectangle(drawlimit[1], drawlevel[1] - 2, (int)hrange.Maximum - drawlimit[1], 5);
+        }
+
         private void ThresholdGraph_MouseMove(object sender, MouseEventArgs e)
         {
             Point p = new Point(e.X, e.Y);
