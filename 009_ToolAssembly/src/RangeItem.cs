@@ -18,6 +18,10 @@ namespace ToolAssembly
 		/// Serialises the Update methods. The same thread may re-enter through ValueChanged events.
 		/// </summary>
 		object updatelock = new object();
+		/// <summary>
+		/// Set while UpdateState writes the boxes, so the ValueChanged events it raises do nothing.
+		/// </summary>
+		bool updating = false;
 		private Label label1;
 		private Label label2;
 		private Label label3;
@@ -416,20 +420,25 @@ namespace ToolAssembly
 		{
 			lock(updatelock)
 			{
-				nudMinimum.Value = (decimal)newmin;
+				updating = true;
 				// NumericUpDown throws when Value falls outside its Minimum and Maximum, so each
-				// box's limits are set from the other box's current value. This keeps the minimum
-				// at least 1 below the maximum.
-				nudMinimum.Maximum = nudMaximum.Value-1;
+				// value is first parked at the far end of its range, the limits are set from the
+				// new bounds, and then the new values. This keeps the minimum at least 1 below the
+				// maximum, whether the new range lies above or below the old one.
+				nudMinimum.Value = nudMinimum.Minimum;
+				nudMinimum.Maximum = (decimal)newmax-1;
+				nudMaximum.Value = nudMaximum.Maximum;
+				nudMaximum.Minimum = (decimal)newmin+1;
+				nudMinimum.Value = (decimal)newmin;
 				nudMaximum.Value = (decimal)newmax;
 				nudValue.Minimum = nudMinimum.Value;
-				nudMaximum.Minimum = nudMinimum.Value+1;
 				nudValue.Maximum = nudMaximum.Value;
 				nudValue.Value = Math.Max(nudValue.Minimum, Math.Min(nudValue.Maximum, (decimal)newval));
 				lblValue.Text = newval.ToString("N2");
 				lblMaximum.Text = newmax.ToString("N2");
 				lblMinimum.Text = newmin.ToString("N2");
 				mbMeter.ScaleData = new ScaledValue(null, (double)nudMinimum.Value, (double)nudMaximum.Value, 0, (double)nudValue.Value);
+				updating = false;
 			}
 		}
 		protected override void Socket_NotifyUpdate(ItemSocket sender, int index, ScaledValue newdata)
@@ -482,9 +491,11 @@ namespace ToolAssembly
 
 		private void nud_ValueChanged(object sender, EventArgs e)
 		{
+			if(updating)
+				return;
 			ScaledValue s = new ScaledValue(null, (double)nudMinimum.Value, (double)nudMaximum.Value, 0, (double)nudValue.Value);
-			// UpdateState changes the boxes again, which raises this handler again. Comparing with
-			// the meter stops those repeat updates and notifications.
+			// UpdateState changes the boxes again, which raises this handler again; the flag above
+			// and the comparison with the meter stop those repeat updates and notifications.
 			if(!mbMeter.ScaleData.IsSameAs(s))
 			{
 				UpdateState(s.Minimum, s.Maximum, s.Value);

@@ -20,6 +20,11 @@ namespace ToolAssembly
         /// and UI events.
         /// </summary>
         private object updatelock = new object();
+        /// <summary>
+        /// Set while UpdateState writes the up-downs, so the ValueChanged events it raises do
+        /// nothing.
+        /// </summary>
+        private bool updating = false;
 
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Label label2;
@@ -400,16 +405,18 @@ namespace ToolAssembly
         {
             lock(updatelock) 
             {
+                updating = true;
+                // Each value is first parked at the far end of its range, so the limits can be
+                // set from the new bounds without clamping, whether the new range lies above or
+                // below the old one. The limits keep a gap of at least 1 between the bounds. For
+                // example, with a maximum of 1.00 the minimum cannot go above 0.00.
+                nudMinimum.Value = nudMinimum.Minimum;
+                nudMinimum.Maximum = (decimal)newmax-1;
+                nudMaximum.Value = nudMaximum.Maximum;
+                nudMaximum.Minimum = (decimal)newmin+1;
                 // Store the new values
                 nudMinimum.Value=(decimal)newmin;
-                // Set before nudMaximum changes, so the minimum's ceiling uses the old maximum.
-                // Together with the next two lines it keeps a gap of at least 1 between the
-                // bounds. For example, with a maximum of 1.00 the minimum cannot go above 0.00.
-                nudMinimum.Maximum = nudMaximum.Value-1;
                 nudMaximum.Value=(decimal)newmax;
-                // Mirrors the ceiling above: the maximum may not drop below minimum + 1, e.g. 0.00
-                // gives a floor of 1.00.
-                nudMaximum.Minimum = nudMinimum.Value+1;
 
                 // Update text values
                 lblMaximum.Text = newmax.ToString("N2");
@@ -417,6 +424,7 @@ namespace ToolAssembly
 
                 // Re-scale and notify everyone
                 mbMeter.ScaleData = new ScaledValue(null,(double)nudMinimum.Value,(double)nudMaximum.Value,0,newdata.Rescale((double)nudMinimum.Value,(double)nudMaximum.Value));                
+                updating = false;
             }
         }
         #endregion
@@ -487,11 +495,13 @@ namespace ToolAssembly
             }
         }
         /// <summary>
-        /// UpdateState writes both up-downs, which raises this handler again. The IsSameAs check
-        /// stops that re-entry from notifying downstream a second time with the same data.
+        /// UpdateState writes both up-downs, which raises this handler again; the updating flag
+        /// stops that re-entry, and the IsSameAs check skips edits that change nothing.
         /// </summary>
         private void nud_ValueChanged(object sender, EventArgs e)
         {
+            if(updating)
+                return;
             // Scale the held scaled value with the new maximum and minimum values.
             ScaledValue  sNew = new ScaledValue(null,(double)nudMinimum.Value,(double)nudMaximum.Value,0,mbMeter.Value);
             // If the newly scaled value differs from what we currently hold then

@@ -520,7 +520,7 @@ namespace ToolAssembly
 			//enqueue the new value
 			lock(alAdjacent)
 			{
-				alAdjacent.Add(ret);
+				alAdjacent.Add(new ScaledValue(ret));
 				// Oldest values are dropped first. A smaller buffer size takes effect on the next
 				// sample.
 				while (alAdjacent.Count > (int)nudQueue.Value)
