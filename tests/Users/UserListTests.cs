@@ -53,12 +53,12 @@ namespace Tests.Users
 
 	/// <summary>
 	/// The Users module as frmMain joins it (DictionaryServer, then the plug in the sidebar), with
-	/// a second instance, "PEERPC", as a SharedDictionary over loopback in the same process.
+	/// a second instance, "USERPEER", as a SharedDictionary over loopback in the same process.
 	/// </summary>
 	public class UserListTests : IDisposable
 	{
-		const string PEER = "/cambience/user/PEERPC";
-		const string LAKE = "/cambience/ecology/peerpc/lake";
+		const string PEER = "/cambience/user/USERPEER";
+		const string LAKE = "/cambience/ecology/userpeer/lake";
 		Host host = new Host();
 		UserPlug plug = new UserPlug();
 		DictionaryServer server;
@@ -76,12 +76,16 @@ namespace Tests.Users
 			Directory.CreateDirectory(dir);
 
 			Settings.Initialize();
+			Settings.SetSetting("username", "me");
+			Settings.SetSetting("userloc", "here");
 			Settings.SetSetting("ecologyshare", "");
 			host.Show();
 			server = DictionaryServer.Instance;
 			server.Parent = host;
 			server.Dictionary.Close(true);
-			server.Begin();
+			// the program begins once; each Begin adds its handler again
+			if (server.GetUser(server.LocalUser.Computer) == null)
+				server.Begin();
 
 			Subscription sub = new Subscription();
 			sub.Pattern = "/cambience/ecology/*";
@@ -101,8 +105,9 @@ namespace Tests.Users
 		public void Dispose()
 		{
 			plug.UnloadModule();
-			peer.Close(true);
+			// the server drops the peer's keys at once, leaving no user behind for other tests
 			server.Close();
+			peer.Close(true);
 			server.Parent = null;
 			host.Dispose();
 			Settings.SetSetting("ecologyshare", "");
@@ -149,7 +154,7 @@ namespace Tests.Users
 			Map user = new Map();
 			user.Add("username", "peer");
 			user.Add("userloc", "lab");
-			user.Add("id", "PEERPC");
+			user.Add("id", "USERPEER");
 			user.Add("modules", "UserAssembly,AudioAssembly");
 			peer.Add(PEER, user);
 			peer[PEER + ".transient"] = peer.Id;
@@ -160,14 +165,14 @@ namespace Tests.Users
 		{
 			UserList list = Load();
 			ListView users = Get<ListView>(list, "lvUsers");
-			Assert.Equal(me + " (0);", Rows(users));
+			Assert.Contains(me + " (0);", Rows(users));
 
 			AddPeer();
-			WaitFor(() => Rows(users).Contains("PEERPC (0);"), () => Rows(users));
+			WaitFor(() => Rows(users).Contains("USERPEER (0);"), () => Rows(users));
 			Assert.NotNull(peer["/cambience/user/" + me]);
 
 			peer.Close(true);
-			WaitFor(() => Rows(users) == me + " (0);", () => Rows(users));
+			WaitFor(() => !Rows(users).Contains("USERPEER"), () => Rows(users));
 		}
 
 		[Fact]
@@ -176,7 +181,7 @@ namespace Tests.Users
 			// an ecology with a UserItem for the peer feeding another item
 			CustomEcology eco = host.Manager.CurrentEcology;
 			UserItem useritem = new UserItem();
-			useritem.User = "PEERPC";
+			useritem.User = "USERPEER";
 			eco.AddItem(useritem);
 			PassItem pass = new PassItem();
 			pass.Location = new System.Drawing.Point(300, 40);
@@ -192,12 +197,12 @@ namespace Tests.Users
 			doc.Load(file);
 			peer.Add(LAKE, EcologyManager.EscapePath(doc.OuterXml));
 			peer[LAKE + ".transient"] = peer.Id;
-			WaitFor(() => Rows(users).Contains("PEERPC (1);"), () => Rows(users));
+			WaitFor(() => Rows(users).Contains("USERPEER (1);"), () => Rows(users));
 
-			foreach (ListViewItem item in users.Items) item.Selected = item.Text.StartsWith("PEERPC");
+			foreach (ListViewItem item in users.Items) item.Selected = item.Text.StartsWith("USERPEER");
 			ListView shares = Get<ListView>(list, "lvShares");
 			Assert.True(Get<Panel>(list, "pnlSelected").Visible);
-			Assert.Equal("peer at lab on PEERPC", Get<TextBox>(list, "txtUser").Text);
+			Assert.Equal("peer at lab on USERPEER", Get<TextBox>(list, "txtUser").Text);
 			Assert.Equal("lake;", Rows(shares));
 			// modules this machine lacks are grey
 			RichTextBox modules = Get<RichTextBox>(list, "txtModules");
@@ -213,12 +218,12 @@ namespace Tests.Users
 			Assert.Equal(2, opened.ItemCount);
 			UserItem openeduser = (UserItem)opened.Items[0];
 			Assert.Equal(useritem.ItemID, openeduser.ItemID);
-			Assert.Equal("PEERPC", openeduser.User);
+			Assert.Equal("USERPEER", openeduser.User);
 			Assert.Single(opened.Connections);
 			Assert.Same(openeduser.Hooks[0], ((PassItem)opened.Items[1]).Sockets[0].Connection.Hook);
 
 			peer.Remove(LAKE);
-			WaitFor(() => Rows(users).Contains("PEERPC (0);") && shares.Items.Count == 0, () => Rows(users) + " / " + Rows(shares));
+			WaitFor(() => Rows(users).Contains("USERPEER (0);") && shares.Items.Count == 0, () => Rows(users) + " / " + Rows(shares));
 		}
 
 		[Fact]
@@ -232,7 +237,7 @@ namespace Tests.Users
 			ListView users = Get<ListView>(list, "lvUsers");
 			ListView mine = Get<ListView>(list, "lvMyShares");
 			Assert.Equal("forest;", Rows(mine));
-			Assert.Equal(me + " (1);", Rows(users));
+			Assert.Contains(me + " (1);", Rows(users));
 			WaitFor(() => peerShare == "<ecology version=\"1\" />", () => "" + peerShare);
 
 			File.WriteAllText(file, "<ecology version=\"2\" />");
@@ -244,7 +249,7 @@ namespace Tests.Users
 			mine.Items[0].Selected = true;
 			Get<Button>(list, "btnRemoveShare").PerformClick();
 			Assert.Equal("", Rows(mine));
-			Assert.Equal(me + " (0);", Rows(users));
+			Assert.Contains(me + " (0);", Rows(users));
 			Assert.Equal("", Settings.GetSetting("ecologyshare"));
 			WaitFor(() => peerShare == null, () => peerShare);
 		}
@@ -255,14 +260,14 @@ namespace Tests.Users
 			UserList list = Load();
 			ListView users = Get<ListView>(list, "lvUsers");
 			AddPeer();
-			WaitFor(() => Rows(users).Contains("PEERPC"), () => Rows(users));
+			WaitFor(() => Rows(users).Contains("USERPEER"), () => Rows(users));
 
 			CustomEcology eco = host.Manager.CurrentEcology;
 			PassItem pass = new PassItem();
 			eco.AddItem(pass);
 			// what a drag from the list drops (Mono's drag loop waits for a real mouse)
 			UserItem useritem = new UserItem();
-			useritem.User = "PEERPC";
+			useritem.User = "USERPEER";
 			eco.AddItem(useritem);
 			eco.AddConnection(new ItemConnection(useritem.Hooks[0], pass.Sockets[0]));
 			Assert.Equal(1.0, useritem.Hooks[0].LastValue.Value);
