@@ -336,14 +336,14 @@ namespace Tests.Camera
 			RegionItem item = new RegionItem();
 			item.RemoteRegion = RemoteRegion.FromID(new Guid(reg.GUID));
 			eco.AddItem(item);
-			PassItem meter = new PassItem();
+			ToolAssembly.TriggerItem meter = new ToolAssembly.TriggerItem();
 			meter.Location = new Point(300, 0);
 			eco.AddItem(meter);
 			eco.AddConnection(new ItemConnection((ItemHook)item.Hooks[0], (ItemSocket)meter.Sockets[0]));
 
 			Capture(2);
 
-			double activity = (double)meter.Received[meter.Received.Count - 1];
+			double activity = meter.Hooks[0].LastValue.Value;
 			Assert.Equal((int)reg["sampleactive"], activity);
 			Assert.True(activity > 0);
 		}
@@ -365,7 +365,7 @@ namespace Tests.Camera
 			Assert.Same(LocalCamera.Frame, ((PictureBox)window.Controls[0]).Image);
 
 			Find<CheckBox>(item, "cbLock").Checked = true;
-			PassItem source = new PassItem();
+			ToolAssembly.MeterItem source = new ToolAssembly.MeterItem();
 			disposables.Add(source);
 			new ItemConnection((ItemHook)source.Hooks[0], (ItemSocket)item.Sockets[0]);
 			source.Hooks[0].DoNotify(new ScaledValue(null, 0, 1, 0, 0.4));

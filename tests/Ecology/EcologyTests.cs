@@ -4,47 +4,11 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml;
 using CambienceEcology;
 using Xunit;
 
 namespace Tests.Ecology
 {
-	/// <summary>
-	/// A small pass-through item (socket 0 through hook 0) that records what reaches its socket
-	/// and saves its hook's value; it stands in until a module's item is in the build.
-	/// </summary>
-	public class PassItem : EcologyItem
-	{
-		public ArrayList Received = new ArrayList();
-
-		public PassItem()
-		{
-			Size = new Size(100, 60);
-			AddHook(new ItemHook(new ScaledValue(null, 0, 1, 0, 0)), 30);
-			AddSocket(new ItemSocket(), 30, Hooks[0]);
-		}
-
-		protected override void Socket_NotifyUpdate(ItemSocket sender, int index, ScaledValue newdata)
-		{
-			Received.Add(newdata.Value);
-			Hooks[0].DoNotify(newdata);
-		}
-
-		public override XmlElement ToXML(XmlDocument xDoc)
-		{
-			XmlElement x = base.ToXML(xDoc);
-			x.SetAttribute("value", Hooks[0].LastValue.Value.ToString());
-			return x;
-		}
-
-		public override void FromXML(XmlNode xNode)
-		{
-			base.FromXML(xNode);
-			Hooks[0].DoNotify(new ScaledValue(null, 0, 1, 0, double.Parse(xNode.Attributes["value"].InnerText)));
-		}
-	}
-
 	public class EcologyTests : IDisposable
 	{
 		Form form = new Form();
@@ -52,6 +16,8 @@ namespace Tests.Ecology
 
 		public EcologyTests()
 		{
+			// the factory finds the tool items among the loaded assemblies
+			typeof(ToolAssembly.MeterItem).ToString();
 			form.Size = new Size(800, 600);
 			manager.Dock = DockStyle.Fill;
 			form.Controls.Add(manager);
@@ -80,9 +46,10 @@ namespace Tests.Ecology
 			return new Point(c.Bounds.Left + c.Bounds.Width / 2, c.Bounds.Top + c.Bounds.Height / 2);
 		}
 
-		static PassItem Add(CustomEcology eco, int x, int y)
+		/// <summary>A Meter item (socket 0 through hook 0, passing on what it receives).</summary>
+		static EcologyItem Add(CustomEcology eco, int x, int y)
 		{
-			PassItem item = new PassItem();
+			EcologyItem item = (EcologyItem)EcologyItemFactory.Instance.CreateItem("ToolAssembly.MeterItem");
 			item.Location = new Point(x, y);
 			eco.AddItem(item);
 			return item;
@@ -94,9 +61,16 @@ namespace Tests.Ecology
 			Click(eco, Centre(socket));
 		}
 
-		static double Send(PassItem item, double v)
+		/// <summary>The value that last reached the meter's socket, as it passes it on.</summary>
+		static double Received(EcologyItem item)
 		{
-			item.Hooks[0].DoNotify(new ScaledValue(null, 0, 1, 0, v));
+			return item.Hooks[0].LastValue.Value;
+		}
+
+		/// <summary>Types the value into the meter, which sends it on its hook.</summary>
+		static double Send(EcologyItem item, double v)
+		{
+			((NumericUpDown)item.Controls.Find("nudValue", true)[0]).Value = (decimal)v;
 			return v;
 		}
 
@@ -104,31 +78,31 @@ namespace Tests.Ecology
 		public void ClickingHookThenSocketConnectsAndCarriesValues()
 		{
 			CustomEcology eco = manager.CurrentEcology;
-			PassItem a = Add(eco, 40, 40);
-			PassItem b = Add(eco, 300, 40);
+			EcologyItem a = Add(eco, 40, 40);
+			EcologyItem b = Add(eco, 300, 40);
 
 			Connect(eco, a.Hooks[0], b.Sockets[0]);
 
 			Assert.Single(eco.Connections);
 			Assert.Same(b.Sockets[0].Connection, a.Hooks[0].Connections[0]);
 			Send(a, 0.7);
-			Assert.Equal(0.7, b.Received[b.Received.Count - 1]);
+			Assert.Equal(0.7, Received(b));
 
 			// the other way round: socket first, then hook
-			PassItem c = Add(eco, 300, 200);
+			EcologyItem c = Add(eco, 300, 200);
 			Click(eco, Centre(c.Sockets[0]));
 			Click(eco, Centre(b.Hooks[0]));
 			Assert.Equal(2, eco.Connections.Count);
 			Send(b, 0.3);
-			Assert.Equal(0.3, c.Received[c.Received.Count - 1]);
+			Assert.Equal(0.3, Received(c));
 		}
 
 		[Fact]
 		public void DeleteRemovesTheClickedConnectionAndTheValueStops()
 		{
 			CustomEcology eco = manager.CurrentEcology;
-			PassItem a = Add(eco, 40, 40);
-			PassItem b = Add(eco, 300, 40);
+			EcologyItem a = Add(eco, 40, 40);
+			EcologyItem b = Add(eco, 300, 40);
 			Connect(eco, a.Hooks[0], b.Sockets[0]);
 			eco.Refresh();
 
@@ -140,17 +114,17 @@ namespace Tests.Ecology
 
 			Assert.Empty(eco.Connections);
 			Assert.Null(b.Sockets[0].Connection);
-			int before = b.Received.Count;
+			double before = Received(b);
 			Send(a, 0.2);
-			Assert.Equal(before, b.Received.Count);
+			Assert.Equal(before, Received(b));
 		}
 
 		[Fact]
 		public void SavedEcologyLoadsIntoANewTabWithItemsConnectionsAndValues()
 		{
 			CustomEcology eco = manager.CurrentEcology;
-			PassItem a = Add(eco, 40, 40);
-			PassItem b = Add(eco, 300, 120);
+			EcologyItem a = Add(eco, 40, 40);
+			EcologyItem b = Add(eco, 300, 120);
 			Connect(eco, a.Hooks[0], b.Sockets[0]);
 			Send(a, 0.4);
 			b.IsMinimized = true;
@@ -165,17 +139,17 @@ namespace Tests.Ecology
 			Assert.NotSame(eco, loaded);
 			Assert.False(loaded.IsModified);
 			Assert.Equal(2, loaded.ItemCount);
-			PassItem la = (PassItem)loaded.Items[0];
-			PassItem lb = (PassItem)loaded.Items[1];
+			EcologyItem la = (EcologyItem)loaded.Items[0];
+			EcologyItem lb = (EcologyItem)loaded.Items[1];
 			Assert.Equal(a.ItemID, la.ItemID);
 			Assert.Equal(new Point(40, 40), la.Location);
 			Assert.Equal(new Point(300, 120), lb.Location);
 			Assert.True(lb.IsMinimized);
 			Assert.Single(loaded.Connections);
 			Assert.Same(la.Hooks[0], lb.Sockets[0].Connection.Hook);
-			Assert.Equal(0.4, lb.Received[lb.Received.Count - 1]);
+			Assert.Equal(0.4, Received(lb));
 			Send(la, 0.9);
-			Assert.Equal(0.9, lb.Received[lb.Received.Count - 1]);
+			Assert.Equal(0.9, Received(lb));
 
 			Assert.False(manager.LoadEcology(new FileInfo(file + ".missing")));
 		}
@@ -210,7 +184,7 @@ namespace Tests.Ecology
 		public void ClosingAModifiedUnsavedEcologyAsksToSave()
 		{
 			CustomEcology eco = manager.CurrentEcology;
-			PassItem item = Add(eco, 40, 40);
+			EcologyItem item = Add(eco, 40, 40);
 			Assert.True(eco.IsModified);
 			Assert.Null(eco.File);
 
@@ -234,17 +208,18 @@ namespace Tests.Ecology
 		public void AValueFromAnItemsOwnHookDoesNotComeBackThroughIt()
 		{
 			CustomEcology eco = manager.CurrentEcology;
-			PassItem a = Add(eco, 40, 40);
-			PassItem b = Add(eco, 300, 40);
+			EcologyItem a = Add(eco, 40, 40);
+			EcologyItem b = Add(eco, 300, 40);
 			Connect(eco, a.Hooks[0], b.Sockets[0]);
 			Connect(eco, b.Hooks[0], a.Sockets[0]);
 			Assert.Equal(2, eco.Connections.Count);
-			a.Received.Clear();
+			ArrayList back = new ArrayList();
+			a.Sockets[0].Notified += delegate(ItemSocket s, int i, ScaledValue d) { back.Add(d.Value); };
 
 			Send(a, 0.6);
 
-			Assert.Equal(0.6, b.Received[b.Received.Count - 1]);
-			Assert.Empty(a.Received);
+			Assert.Equal(0.6, Received(b));
+			Assert.Empty(back);
 			Assert.Null(a.Sockets[0].Connection);
 			Assert.Single(eco.Connections);
 		}
@@ -253,7 +228,7 @@ namespace Tests.Ecology
 		public void DroppedItemIsPlacedWhereDroppedAndClosedItemsLeave()
 		{
 			CustomEcology eco = manager.CurrentEcology;
-			PassItem item = new PassItem();
+			EcologyItem item = (EcologyItem)EcologyItemFactory.Instance.CreateItem("ToolAssembly.MeterItem");
 			DataObject data = new DataObject("EcologyItem", item);
 			Point screen = eco.PointToScreen(new Point(120, 80));
 			Call(eco, "OnDragDrop", new DragEventArgs(data, 0, screen.X, screen.Y, DragDropEffects.Move, DragDropEffects.Move));
@@ -262,7 +237,7 @@ namespace Tests.Ecology
 			Assert.Equal(new Point(120, 80), item.Location);
 			Assert.Same(eco, item.Parent);
 
-			PassItem other = Add(eco, 300, 40);
+			EcologyItem other = Add(eco, 300, 40);
 			Connect(eco, item.Hooks[0], other.Sockets[0]);
 			bool closed = false;
 			item.Closed += delegate { closed = true; };
