@@ -183,7 +183,7 @@ namespace Tests.Users
 			UserItem useritem = new UserItem();
 			useritem.User = "USERPEER";
 			eco.AddItem(useritem);
-			PassItem pass = new PassItem();
+			ToolAssembly.MeterItem pass = new ToolAssembly.MeterItem();
 			pass.Location = new System.Drawing.Point(300, 40);
 			eco.AddItem(pass);
 			eco.AddConnection(new ItemConnection(useritem.Hooks[0], pass.Sockets[0]));
@@ -220,7 +220,7 @@ namespace Tests.Users
 			Assert.Equal(useritem.ItemID, openeduser.ItemID);
 			Assert.Equal("USERPEER", openeduser.User);
 			Assert.Single(opened.Connections);
-			Assert.Same(openeduser.Hooks[0], ((PassItem)opened.Items[1]).Sockets[0].Connection.Hook);
+			Assert.Same(openeduser.Hooks[0], ((ToolAssembly.MeterItem)opened.Items[1]).Sockets[0].Connection.Hook);
 
 			peer.Remove(LAKE);
 			WaitFor(() => Rows(users).Contains("USERPEER (0);") && shares.Items.Count == 0, () => Rows(users) + " / " + Rows(shares));
@@ -263,7 +263,7 @@ namespace Tests.Users
 			WaitFor(() => Rows(users).Contains("USERPEER"), () => Rows(users));
 
 			CustomEcology eco = host.Manager.CurrentEcology;
-			PassItem pass = new PassItem();
+			ToolAssembly.MeterItem pass = new ToolAssembly.MeterItem();
 			eco.AddItem(pass);
 			// what a drag from the list drops (Mono's drag loop waits for a real mouse)
 			UserItem useritem = new UserItem();
@@ -274,7 +274,7 @@ namespace Tests.Users
 
 			peer.Close(true);
 			WaitFor(() => useritem.Hooks[0].LastValue.Value == 0.0, () => "still online");
-			Assert.Equal(0.0, pass.Received[pass.Received.Count - 1]);
+			Assert.Equal(0.0, pass.Hooks[0].LastValue.Value);
 		}
 	}
 }
