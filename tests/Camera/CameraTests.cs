@@ -14,7 +14,6 @@ using CameraAssembly;
 using CameraAssembly.Regions;
 using GroupLab.Networking;
 using SystemUtilities;
-using Tests.Ecology;
 using Xunit;
 
 namespace Tests.Camera
@@ -326,26 +325,30 @@ namespace Tests.Camera
 		}
 
 		[Fact]
-		public void ARegionItemsActivityHookDrivesAnotherItem()
+		public void ARegionItemsActivityHookDrivesAMeter()
 		{
 			EcologyManager manager = new EcologyManager();
 			disposables.Add(manager);
 			manager.AddEcology();
 			CustomEcology eco = manager.CurrentEcology;
 			CameraRegion reg = Draw(10, 30, 150, 70);
+			// the region has been measured by the time it is dragged into the ecology
+			Capture(1);
 			RegionItem item = new RegionItem();
 			item.RemoteRegion = RemoteRegion.FromID(new Guid(reg.GUID));
 			eco.AddItem(item);
-			ToolAssembly.TriggerItem meter = new ToolAssembly.TriggerItem();
+			ToolAssembly.MeterItem meter = new ToolAssembly.MeterItem();
 			meter.Location = new Point(300, 0);
 			eco.AddItem(meter);
 			eco.AddConnection(new ItemConnection((ItemHook)item.Hooks[0], (ItemSocket)meter.Sockets[0]));
 
 			Capture(2);
 
-			double activity = meter.Hooks[0].LastValue.Value;
-			Assert.Equal((int)reg["sampleactive"], activity);
-			Assert.True(activity > 0);
+			// the meter shows the active samples out of all the region's samples
+			ScaledValue shown = meter.Hooks[0].LastValue;
+			Assert.Equal((int)reg["sampleactive"], shown.Value);
+			Assert.Equal((int)reg["samplecount"], shown.Maximum);
+			Assert.True(shown.Value > 0);
 		}
 
 		[Fact]
