@@ -150,8 +150,7 @@ namespace Tests.Networking
 			WaitFor(() => server.GetUser("PEERPC") != null && server.GetUser("PEERPC").EcologyShare.Count == 1);
 
 			peer.Close(true);
-			WaitFor(() => server.GetUser("PEERPC") == null);
-			Assert.Null(server.Dictionary["/cambience/ecology/peerpc/lake"]);
+			WaitFor(() => server.GetUser("PEERPC") == null && server.Dictionary["/cambience/ecology/peerpc/lake"] == null);
 			Assert.Equal(ConnectionStatus.Open, server.Dictionary.Status);
 			Assert.Equal(0, peerDisconnects);
 			// the peer keeps its own keys for the next Open
