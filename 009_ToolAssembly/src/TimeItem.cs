@@ -485,19 +485,19 @@ namespace ToolAssembly
                     int numdays = 0;
                     for ( int mon = 1 ; mon <= 12 ; mon++ )
                         numdays += DateTime.DaysInMonth( DateTime.Today.Year, mon );
-                    cycleGraph1.Input = new ScaledValue( null, 1, 24 * numdays - 1, 0, DateTime.Today.DayOfYear * 24 );
+                    cycleGraph1.Input = new ScaledValue( null, 0, 24 * numdays - 1, 0, ( DateTime.Today.DayOfYear - 1 ) * 24 );
                     break;
                 case 1: //in months
-                    cycleGraph1.Input = new ScaledValue( null, 0, DateTime.DaysInMonth( DateTime.Today.Year, DateTime.Today.Month ) - 1, 0, DateTime.Today.Day );
+                    cycleGraph1.Input = new ScaledValue( null, 0, DateTime.DaysInMonth( DateTime.Today.Year, DateTime.Today.Month ) - 1, 0, DateTime.Today.Day - 1 );
                     break;
                 case 2: //in weeks
-                    // DayOfWeek runs from Sunday = 0 to Saturday = 6.
-                    cycleGraph1.Input = new ScaledValue( null, 1, 7.9, 0, (int)DateTime.Today.DayOfWeek );
+                    // DayOfWeek runs from Sunday = 0 to Saturday = 6, and the axis from Sunday = 1.
+                    cycleGraph1.Input = new ScaledValue( null, 1, 7.9, 0, (int)DateTime.Today.DayOfWeek + 1 );
                     break;
                 case 3: //in days
                     // Input is seconds since midnight. For example, 13:05:30 gives 13*3600 + 5*60
                     // + 30 = 47130.
-                    cycleGraph1.Input = new ScaledValue( null, 3600, 24 * 60 * 60 - 1, 0, DateTime.Now.Hour * 60 * 60 + DateTime.Now.Minute * 60 + DateTime.Now.Second );
+                    cycleGraph1.Input = new ScaledValue( null, 0, 24 * 60 * 60 - 1, 0, DateTime.Now.Hour * 60 * 60 + DateTime.Now.Minute * 60 + DateTime.Now.Second );
                     break;
                 case 4:
                     // Input is seconds into the hour. For example, 42:10 gives 2530.

@@ -113,20 +113,31 @@ namespace Tests.Tools
 			Assert.Equal(20, shown.Hooks[0].LastValue.Maximum);
 		}
 
-		[Fact]
-		public void TimeCycleSendsTheTimeThroughItsCurve()
+		[Theory]
+		[InlineData(2)]
+		[InlineData(3)]
+		[InlineData(4)]
+		public void TimeCycleSendsTheTimeThroughItsCurve(int unit)
 		{
 			EcologyItem time = Make("TimeItem");
-			// unit "hour": x is the share of the hour gone; the curve rises straight from 0 to 1
-			Set(time, "unit=4;level1=0;level2=1;pos1=0;pos2=1;pos3=1;pos4=1;degree=1");
+			// unit week, day or hour: x is the share of it gone; the curve rises straight from 0 to 1
+			Set(time, "unit=" + unit + ";level1=0;level2=1;pos1=0;pos2=1;pos3=1;pos4=1;degree=1");
 			DateTime before = DateTime.Now;
 			((TimeItem)time).UpdateTime();
 			DateTime after = DateTime.Now;
 
-			double x0 = (before.Minute * 60 + before.Second) / 3599.0;
-			double x1 = (after.Minute * 60 + after.Second) / 3599.0;
+			double x0 = Share(unit, before), x1 = Share(unit, after);
 			if(x1 >= x0)
 				Assert.InRange(Out(time), 1 - x1 - 1e-9, 1 - x0 + 1e-9);
+		}
+
+		static double Share(int unit, DateTime t)
+		{
+			if(unit == 2)
+				return (int)t.DayOfWeek / 6.9;
+			if(unit == 3)
+				return (t.Hour * 3600 + t.Minute * 60 + t.Second) / 86399.0;
+			return (t.Minute * 60 + t.Second) / 3599.0;
 		}
 
 		[Fact]
