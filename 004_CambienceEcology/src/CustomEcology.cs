@@ -502,7 +502,8 @@ namespace CambienceEcology
 		protected override void OnDragDrop(DragEventArgs e)
 		{
 			base.OnDragDrop(e);
-			bool alternative = (e.KeyState & 4) != 0;
+			// Shift picks the alternative item; Mono's drag leaves KeyState 0, so the keyboard is asked too.
+			bool alternative = (e.KeyState & 4) != 0 || (Control.ModifierKeys & Keys.Shift) != 0;
 			IEcologyItem ei = null;
 			if(e.Data.GetDataPresent("EcologyItem"))
 			{
