@@ -512,6 +512,8 @@ namespace UserAssembly
 			{
 				((ListViewItem)this.usernode[seluser.Computer]).Selected = true;
 			}
+			// Clearing the list raises no SelectedIndexChanged: hide the panel of a user who left.
+			else lvUsers_SelectedIndexChanged(lvUsers, EventArgs.Empty);
 		}
 
 		private void Instance_UserUpdated(DictionaryUser user)

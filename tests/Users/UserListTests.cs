@@ -170,9 +170,12 @@ namespace Tests.Users
 			AddPeer();
 			WaitFor(() => Rows(users).Contains("USERPEER (0);"), () => Rows(users));
 			Assert.NotNull(peer["/cambience/user/" + me]);
+			foreach (ListViewItem item in users.Items) item.Selected = item.Text.StartsWith("USERPEER");
+			Assert.True(Get<Panel>(list, "pnlSelected").Visible);
 
 			peer.Close(true);
 			WaitFor(() => !Rows(users).Contains("USERPEER"), () => Rows(users));
+			Assert.False(Get<Panel>(list, "pnlSelected").Visible);
 		}
 
 		[Fact]
