@@ -569,6 +569,8 @@ namespace UserAssembly
 			}
 			
 			// list the modules
+			// Mono drops the colours of text added while the panel is hidden, so it shows first.
+			pnlSelected.Visible = true;
 			txtModules.Clear();
 			foreach (string module in user.UserModules.Split(','))
 			{

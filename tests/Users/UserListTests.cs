@@ -209,8 +209,6 @@ namespace Tests.Users
 			Assert.Equal("lake;", Rows(shares));
 			// modules this machine lacks are grey
 			RichTextBox modules = Get<RichTextBox>(list, "txtModules");
-			// Mono drops the colours when the panel first shows, so as on a second click
-			Call(list, "lvUsers_SelectedIndexChanged", users);
 			modules.Select(modules.Text.IndexOf("AudioAssembly"), 1);
 			Assert.Equal(System.Drawing.Color.Gray, modules.SelectionColor);
 
