@@ -87,8 +87,6 @@ namespace Microsoft.DirectX.DirectDraw
 		public bool Flip;
 		public bool Complex;
 		public bool BackBuffer;
-		public bool VideoMemory;
-		public bool SystemMemory;
 	}
 
 	public class SurfaceDescription

@@ -31,20 +31,12 @@ namespace Microsoft.DirectX.DirectSound
 		Disable = 2
 	}
 
-	public enum WaveFormatTag
-	{
-		Pcm = 1,
-		IeeeFloat = 3
-	}
-
 	public struct WaveFormat
 	{
-		public WaveFormatTag FormatTag;
 		public short Channels;
 		public int SamplesPerSecond;
 		public int AverageBytesPerSecond;
 		public short BlockAlign;
-		public short BitsPerSample;
 	}
 
 	public class DeviceInformation
@@ -179,10 +171,8 @@ namespace Microsoft.DirectX.DirectSound
 		/// </summary>
 		public Buffer(BufferDescription desc, Device device)
 		{
-			format.FormatTag = WaveFormatTag.Pcm;
 			format.Channels = 2;
 			format.SamplesPerSecond = 22050;
-			format.BitsPerSample = 16;
 			format.BlockAlign = 4;
 			format.AverageBytesPerSecond = 22050 * 4;
 			Init(desc, 0);

@@ -32,12 +32,11 @@ namespace Microsoft.DirectX
 					long next = r.BaseStream.Position + size + (size & 1);
 					if(id == "fmt ")
 					{
-						format.FormatTag = (WaveFormatTag)r.ReadInt16();
+						r.ReadInt16(); // format tag
 						format.Channels = r.ReadInt16();
 						format.SamplesPerSecond = r.ReadInt32();
 						format.AverageBytesPerSecond = r.ReadInt32();
 						format.BlockAlign = r.ReadInt16();
-						format.BitsPerSample = r.ReadInt16();
 						hasFormat = true;
 					}
 					else if(id == "data")
