@@ -5,6 +5,7 @@ using System.Data;
 using System.Windows.Forms;
 using System.Xml;
 
+using GroupLab.Utilities;
 
 using CambienceEcology;
 using CambienceEcology.Controls;

@@ -19,7 +19,6 @@ namespace Microsoft.DirectX.AudioVideoPlayback
 		private double position = 0;
 		private int volume = 0;
 		private bool playing = false;
-		private bool paused = false;
 		private long stamp;
 
 		/// <summary>
@@ -141,8 +140,6 @@ namespace Microsoft.DirectX.AudioVideoPlayback
 		}
 
 		public bool Playing { get { lock(sync) { Advance(); return playing; } } }
-		public bool Paused { get { return paused; } }
-		public bool Stopped { get { lock(sync) { Advance(); return !playing && !paused; } } }
 
 		public void Play()
 		{
@@ -152,7 +149,6 @@ namespace Microsoft.DirectX.AudioVideoPlayback
 				if(!playing)
 					stamp = Stopwatch.GetTimestamp();
 				playing = true;
-				paused = false;
 			}
 		}
 
@@ -161,7 +157,6 @@ namespace Microsoft.DirectX.AudioVideoPlayback
 			lock(sync)
 			{
 				Advance();
-				paused = playing || paused;
 				playing = false;
 			}
 		}
@@ -174,7 +169,6 @@ namespace Microsoft.DirectX.AudioVideoPlayback
 			lock(sync)
 			{
 				playing = false;
-				paused = false;
 				position = 0;
 			}
 		}

@@ -18,8 +18,6 @@ namespace Toub.Sound.Midi
 
 	public abstract class MidiEvent
 	{
-		long deltaTime;
-		protected MidiEvent(long deltaTime) { this.deltaTime = deltaTime; }
 		internal abstract int Message { get; }
 		protected static int Pack(int status, byte channel, int data1, int data2)
 		{
@@ -39,7 +37,7 @@ namespace Toub.Sound.Midi
 	public class NoteOn : MidiEvent
 	{
 		int message;
-		public NoteOn(long deltaTime, byte channel, string note, byte velocity) : base(deltaTime)
+		public NoteOn(long deltaTime, byte channel, string note, byte velocity)
 		{ message = Pack(0x90, channel, NoteNumber(note), velocity); }
 		internal override int Message { get { return message; } }
 	}
@@ -47,7 +45,7 @@ namespace Toub.Sound.Midi
 	public class NoteOff : MidiEvent
 	{
 		int message;
-		public NoteOff(long deltaTime, byte channel, string note, byte velocity) : base(deltaTime)
+		public NoteOff(long deltaTime, byte channel, string note, byte velocity)
 		{ message = Pack(0x80, channel, NoteNumber(note), velocity); }
 		internal override int Message { get { return message; } }
 	}
@@ -55,7 +53,7 @@ namespace Toub.Sound.Midi
 	public class ProgramChange : MidiEvent
 	{
 		int message;
-		public ProgramChange(long deltaTime, byte channel, GeneralMidiInstruments instrument) : base(deltaTime)
+		public ProgramChange(long deltaTime, byte channel, GeneralMidiInstruments instrument)
 		{ message = Pack(0xC0, channel, (int)instrument, 0); }
 		internal override int Message { get { return message; } }
 	}
@@ -63,7 +61,7 @@ namespace Toub.Sound.Midi
 	public class Controller : MidiEvent
 	{
 		int message;
-		public Controller(long deltaTime, byte channel, byte number, byte value) : base(deltaTime)
+		public Controller(long deltaTime, byte channel, byte number, byte value)
 		{ message = Pack(0xB0, channel, number, value); }
 		internal override int Message { get { return message; } }
 	}
@@ -72,7 +70,7 @@ namespace Toub.Sound.Midi
 	{
 		int message;
 		/// <summary>position is 0..0x3FFF, centre 0x2000: sent as low and high 7 bits.</summary>
-		public PitchWheel(long deltaTime, byte channel, int position) : base(deltaTime)
+		public PitchWheel(long deltaTime, byte channel, int position)
 		{ message = Pack(0xE0, channel, position & 0x7F, (position >> 7) & 0x7F); }
 		internal override int Message { get { return message; } }
 	}

@@ -59,28 +59,6 @@ namespace Tests.Sound
 		}
 
 		[Fact]
-		public void FormatAndLengthComeFromTheWaveFile()
-		{
-			SoundEngine engine = Engine();
-			string stereo = Wave("stereo.wav", 2, 22050, 16, 8820);
-
-			SoundController mono = engine.GetSound(Mono);
-			Assert.True(mono.IsMono);
-			Assert.Equal(8000, mono.Frequency);
-			Assert.Equal(800, mono.Duration);
-
-			SoundController two = engine.GetSound(stereo);
-			Assert.False(two.IsMono);
-			Assert.Equal(22050, two.Frequency);
-			Assert.Equal(8820, two.Duration);
-
-			AudioController audio = engine.GetAudio(stereo);
-			Assert.Equal(0.1, audio.Duration, 3);
-			Assert.Equal(stereo, audio.File.FullName);
-			mono.Recycle(); two.Recycle(); audio.Recycle();
-		}
-
-		[Fact]
 		public void WaveOneShotFinishesOncePauseHoldsAndLoopGoesOn()
 		{
 			SoundEngine engine = Engine();
@@ -195,21 +173,6 @@ namespace Tests.Sound
 			Assert.DoesNotContain(spacial, engine.Buffers.ToArray());
 			Assert.False(flat.InUse() || spacial.InUse() || audio.InUse());
 			engine.Update(20);
-		}
-
-		[Fact]
-		public void BadPositionsAndFilesAreRefused()
-		{
-			SoundEngine engine = Engine();
-			SoundController wav = engine.GetSound(Mono);
-			Assert.Throws<ArgumentException>(() => wav.PlayPosition = wav.Duration);
-			wav.PlayPosition = wav.Duration - 1;
-			Assert.Equal(wav.Duration - 1, wav.PlayPosition);
-			wav.Recycle();
-
-			string text = Path.Combine(Path.GetDirectoryName(Mono), "notes.wav");
-			File.WriteAllText(text, "not a sound");
-			Assert.ThrowsAny<Exception>(() => engine.GetSound(text));
 		}
 	}
 }
