@@ -208,6 +208,7 @@ namespace Cambience
 			/* MERGE ECOLOGY MANAGER MENU WITH MAIN MENU */
 
 			miFile.MergeMenu(ecologyManager.MainMenu);
+			miFile.Popup += new EventHandler(miFile_Popup);
 
 			/* INITIALIZE SOUND SUBSYSTEM */
 
@@ -819,9 +820,18 @@ namespace Cambience
 			Close();
 		}
 
+		private void miFile_Popup(object sender, EventArgs e)
+		{
+			// Under Mono the merged copies do not follow the ecology manager's items (e.g. Save
+			// enabled once the ecology has a file), so they take its state as File opens.
+			for (int i = 0; i < ecologyManager.MainMenu.MenuItems.Count; i++)
+				miFile.MenuItems[i].Enabled = ecologyManager.MainMenu.MenuItems[i].Enabled;
+		}
+
 		private void miOpen_Click(object sender, EventArgs e)
 		{
-			if (WindowState == FormWindowState.Minimized) {
+			// Mono reports a hidden (minimised) window as Normal; only Hide turns the taskbar off.
+			if (WindowState == FormWindowState.Minimized || !ShowInTaskbar) {
 				ShowInTaskbar = true;
 				WindowState = FormWindowState.Maximized;
 			}

@@ -651,6 +651,8 @@ namespace UserAssembly
             // update my computer
 
 			this.lvMyShares.Items.Clear();
+			// Mono's Clear raises no SelectedIndexChanged, which turns remove and refresh off.
+			lvMyShares_SelectedIndexChanged(lvMyShares, EventArgs.Empty);
 
             // clear the stored paths
             hPaths.Clear();

@@ -247,6 +247,11 @@ namespace Tests.Users
 			WaitFor(() => peerShare == "<ecology version=\"2\" />", () => "" + peerShare);
 			Assert.Equal(file, Settings.GetSetting("ecologyshare"));
 
+			// a rebuilt list has no selection, so remove and refresh are off
+			mine.Items[0].Selected = true;
+			list.RefreshUserList();
+			Assert.False(Get<Button>(list, "btnRemoveShare").Enabled || Get<Button>(list, "btnRefresh").Enabled);
+
 			mine.Items[0].Selected = true;
 			Get<Button>(list, "btnRemoveShare").PerformClick();
 			Assert.Equal("", Rows(mine));
