@@ -491,6 +491,9 @@ namespace CameraAssembly {
 			reg.IsInUseChanged-=new RemoteRegionEventHandler(reg_IsInUseChanged);
 			if(hCameraNodes.ContainsKey(reg.Parent)) {
 				TreeNode parentnode=(TreeNode)hCameraNodes[reg.Parent];
+				// Mono drops the selection of a removed node without a word, leaving the frame
+				// handler on a null SelectedNode; so the camera is selected first.
+				if(tvItems.SelectedNode==hRegionNodes[reg]) tvItems.SelectedNode=parentnode;
 				parentnode.Nodes.Remove((TreeNode)hRegionNodes[reg]);
 				hRegionNodes.Remove(reg);
 			}

@@ -138,8 +138,10 @@ namespace CameraAssembly
 			nudThreshold.Value = server.NoiseThreshold;
 			nudChange.Value = (decimal)server.ChangeThreshold;
 			nudGranularity.Value = server.Granularity;
-			cmbFlip.SelectedIndex = Array.IndexOf(flips, Enum.GetName(typeof(RotateFlipType), server.Flippage));
-			if(cmbFlip.SelectedIndex < 0) cmbFlip.SelectedIndex = 0;
+			// By value: the flips share theirs with other names (RotateNoneFlipX is Rotate180FlipY).
+			cmbFlip.SelectedIndex = 0;
+			for(int i = 1; i < flips.Length; i++)
+				if((RotateFlipType)Enum.Parse(typeof(RotateFlipType), flips[i]) == server.Flippage) cmbFlip.SelectedIndex = i;
 		}
 
 		private void btnOK_Click(object sender, EventArgs e)

@@ -116,6 +116,8 @@ namespace Collabrary
 		public void Flip(bool vertical, bool horizontal)
 		{
 			Changed();
+			// libgdiplus leaves a bitmap that has been drawn into unflipped; a copy of it flips.
+			bitmap = bitmap.Clone(new Rectangle(0, 0, bitmap.Width, bitmap.Height), PixelFormat.Format32bppArgb);
 			if (vertical && horizontal) bitmap.RotateFlip(RotateFlipType.RotateNoneFlipXY);
 			else if (vertical) bitmap.RotateFlip(RotateFlipType.RotateNoneFlipY);
 			else if (horizontal) bitmap.RotateFlip(RotateFlipType.RotateNoneFlipX);

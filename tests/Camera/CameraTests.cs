@@ -206,6 +206,20 @@ namespace Tests.Camera
 		}
 
 		[Fact]
+		public void FlipLeftRightMirrorsTheFrames()
+		{
+			server.Flippage = RotateFlipType.RotateNoneFlipX;
+			try { Capture(1); }
+			finally { server.Flippage = RotateFlipType.RotateNoneFlipNone; }
+			using (Bitmap frame = (Bitmap)server.CurrentFrame)
+			{
+				// both squares lie left of the middle (x 20-39 and 60-79); mirrored, right of it
+				Assert.True(frame.GetPixel(30, 50).R < 128 && frame.GetPixel(70, 50).R < 128);
+				Assert.True(frame.GetPixel(129, 50).R > 128 || frame.GetPixel(89, 50).R > 128);
+			}
+		}
+
+		[Fact]
 		public void ARegionIsDrawnRenamedMovedResizedAndDeleted()
 		{
 			Control canvas = Find<Control>(lcc.pnlCamera, "cnvView");
@@ -322,6 +336,12 @@ namespace Tests.Camera
 			Panel view = Find<Panel>(rcc, "pnlView");
 			Assert.NotNull(view.BackgroundImage);
 			Assert.Equal(new Size(160, 120), LocalCamera.FrameSize);
+
+			// a selected region that goes leaves its camera selected, and the frames go on
+			tree.SelectedNode = camera.Nodes[0];
+			lcc.ClearScheme();
+			Capture(1);
+			Assert.Same(camera, tree.SelectedNode);
 		}
 
 		[Fact]
@@ -349,6 +369,34 @@ namespace Tests.Camera
 			Assert.Equal((int)reg["sampleactive"], shown.Value);
 			Assert.Equal((int)reg["samplecount"], shown.Maximum);
 			Assert.True(shown.Value > 0);
+		}
+
+		[Fact]
+		public void LoadingASchemeUnderWiredRegionItemsBringsBackEveryRegion()
+		{
+			EcologyManager manager = new EcologyManager();
+			disposables.Add(manager);
+			manager.AddEcology();
+			CameraRegion[] regs = { Draw(10, 10, 60, 50), Draw(80, 60, 150, 110) };
+			string file = Path.Combine(files, "wired.cam");
+			lcc.SaveScheme(file);
+			ToolAssembly.MeterItem[] meters = new ToolAssembly.MeterItem[2];
+			for (int i = 0; i < 2; i++)
+			{
+				RegionItem item = new RegionItem();
+				item.RemoteRegion = RemoteRegion.FromID(new Guid(regs[i].GUID));
+				manager.CurrentEcology.AddItem(item);
+				meters[i] = new ToolAssembly.MeterItem();
+				manager.CurrentEcology.AddItem(meters[i]);
+				manager.CurrentEcology.AddConnection(new ItemConnection((ItemHook)item.Hooks[0], (ItemSocket)meters[i].Sockets[0]));
+			}
+
+			// the regions come back before any frame measures them
+			Assert.True(lcc.LoadScheme(file));
+
+			Assert.Equal(2, server.Regions.Count);
+			for (int i = 0; i < 2; i++)
+				Assert.Equal((int)server[regs[i].GUID]["samplecount"], meters[i].Hooks[0].LastValue.Maximum);
 		}
 
 		[Fact]

@@ -42,6 +42,11 @@ namespace CameraAssembly.Regions
 				CambienceServer.Instance.Dictionary[regionpath + ".bounds"] = rBounds;
 			// With no motion the centre rests in the middle of the region.
 			pPixCenter = new Point(rBounds.Left + rBounds.Width / 2, rBounds.Top + rBounds.Height / 2);
+			// Update samples every Granularity-th pixel inside the frame; the count is known from
+			// the bounds alone, so the region is never published with none.
+			Rectangle r = Rectangle.Intersect(rBounds, new Rectangle(Point.Empty, CambienceServer.Instance.FrameSize));
+			nPixCount = (r.Width * r.Height + CambienceServer.Instance.Granularity - 1) / CambienceServer.Instance.Granularity;
+			UpdateProperties();
 		}
 
 		/// <summary>

@@ -39,7 +39,8 @@ namespace CameraAssembly.Regions
 		{
 			byte[] jpeg = e.Value as byte[];
 			if (jpeg == null) return;
-			lastframe = Image.FromStream(new MemoryStream(jpeg));
+			// A 32 bpp copy: Mono stretches nothing of a decoded 24 bpp JPEG shown at its own size.
+			lastframe = new Bitmap(Image.FromStream(new MemoryStream(jpeg)));
 			sFrameSize = lastframe.Size;
 			if (FrameUpdated != null) FrameUpdated(this);
 		}

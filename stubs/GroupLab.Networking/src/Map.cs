@@ -32,5 +32,12 @@ namespace GroupLab.Networking
 		{
 			get { return values.Keys; }
 		}
+
+		internal Map Copy()
+		{
+			Map copy = new Map();
+			copy.values = new Dictionary<string, object>(values);
+			return copy;
+		}
 	}
 }

@@ -537,7 +537,8 @@ namespace GroupLab.Networking
 			{
 				foreach (Entry e in table.Values)
 				{
-					rows[e.Key] = e.Value;
+					// a Map as it is now: the inspector describes it outside the lock
+					rows[e.Key] = e.Value is Map ? ((Map)e.Value).Copy() : e.Value;
 					foreach (KeyValuePair<string, object> a in e.Attributes)
 					{
 						rows[e.Key + a.Key] = a.Value;
