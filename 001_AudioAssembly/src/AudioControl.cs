@@ -398,9 +398,9 @@ namespace AudioAssembly
 			get { if (audio == null) { return null;} return preview; }
 			set
 			{
-				// Setting the same file again does nothing, so it does not restart playback.
-				// pbFileIcon_Click handles replays.
-				if (preview != value)
+				// Setting the same file again while its preview is open does nothing, so it does
+				// not restart playback. pbFileIcon_Click handles replays.
+				if (preview != value || audio == null)
 				{
 					// The running preview is released before the new file is probed, so only one
 					// AudioController is held at a time.
@@ -566,25 +566,39 @@ namespace AudioAssembly
 
 			// Create the subdirectory node.		
 			TreeNode subfolders =  new TreeNode("Subdirectories", 2, 2);
-			foreach (DirectoryInfo subdir in diDirectory.GetDirectories()) 
-			{ 
-				n = new TreeNode(subdir.Name, 2, 2);
-				n.Tag = subdir;
-				subfolders.Nodes.Add (n);
+			try
+			{
+				foreach (DirectoryInfo subdir in diDirectory.GetDirectories()) 
+				{ 
+					n = new TreeNode(subdir.Name, 2, 2);
+					n.Tag = subdir;
+					subfolders.Nodes.Add (n);
+				}
+			}
+			catch (Exception ex)
+			{
+				EventLogger.Log(ex.Message);
 			}
 			subfolders.Text = subfolders.Text + " (" + subfolders.Nodes.Count + ")";
 			
 			// Create the audio files node.
 			TreeNode mediafiles = new TreeNode("Media Files", 3, 3);
 
-			foreach (string extension in AudioControl.EXTENSION_ALL.Split(';')) foreach (FileInfo file in diDirectory.GetFiles(extension))
+			try
 			{
-				// The lookup key is the pattern string itself, such as "*.mp3". Every pattern in
-				// EXTENSION_ALL must also appear in one of the category lists, or the lookup
-				// returns null and the int cast throws.
-				n =  new TreeNode(file.Name, (int) hExtensionIndex[extension], (int) hExtensionIndex[extension]);
-				n.Tag = file;
-				mediafiles.Nodes.Add (n);
+				foreach (string extension in AudioControl.EXTENSION_ALL.Split(';')) foreach (FileInfo file in diDirectory.GetFiles(extension))
+				{
+					// The lookup key is the pattern string itself, such as "*.mp3". Every pattern in
+					// EXTENSION_ALL must also appear in one of the category lists, or the lookup
+					// returns null and the int cast throws.
+					n =  new TreeNode(file.Name, (int) hExtensionIndex[extension], (int) hExtensionIndex[extension]);
+					n.Tag = file;
+					mediafiles.Nodes.Add (n);
+				}
+			}
+			catch (Exception ex)
+			{
+				EventLogger.Log(ex.Message);
 			}
 			mediafiles.Text = mediafiles.Text + " (" + mediafiles.Nodes.Count + ")";
 
@@ -711,9 +725,9 @@ namespace AudioAssembly
 		{
 			if (contextnode == null) return;
 
+			tvFiles.SelectedNode = contextnode;
 			if (contextnode.Tag is DirectoryInfo) Directory = (DirectoryInfo) contextnode.Tag;
 			else if (contextnode.Tag is FileInfo) Preview = (FileInfo) contextnode.Tag;
-			tvFiles.SelectedNode = contextnode;
 		}
 
 		private void miFavs_Click(object sender, System.EventArgs e)
