@@ -458,9 +458,12 @@ namespace AudioAssembly
 			XmlElement xEl = base.ToXML(xDoc);
 
 			// Extra properties
-			xmlAttribute = xDoc.CreateAttribute("", "track", "");
-			xmlAttribute.InnerText = this.track.Number.ToString();
-			xEl.Attributes.Append(xmlAttribute);
+			if (this.track != null)
+			{
+				xmlAttribute = xDoc.CreateAttribute("", "track", "");
+				xmlAttribute.InnerText = this.track.Number.ToString();
+				xEl.Attributes.Append(xmlAttribute);
+			}
 
 			xmlAttribute = xDoc.CreateAttribute("", "lower", "");
 			xmlAttribute.InnerText = this.midiKeyboardControl1.Minimum.ToString();
@@ -490,7 +493,8 @@ namespace AudioAssembly
 		public override void  FromXML(XmlNode xNode)
 		{
 			base.FromXML (xNode);
-			this.Track = MidiTrackInfo.FromTrackNumber(int.Parse((xNode.Attributes["track"].InnerText)));
+			if (xNode.Attributes["track"] != null)
+				this.Track = MidiTrackInfo.FromTrackNumber(int.Parse((xNode.Attributes["track"].InnerText)));
 			// Saved values are key names such as "Cs4", so they are turned into the display form
 			// that the combo lists hold. The upper note is cleared first, so the range is checked
 			// only once both saved notes are in.
