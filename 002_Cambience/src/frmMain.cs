@@ -71,9 +71,9 @@ namespace Cambience
 
 			foreach (Process proc in processes) {
 				if (proc.Id != current.Id) {
-					// Compares this executable's path with the current process's main module path,
+					// Compares this executable's path with the other process's main module path,
 					// once for each same-named process other than this one.
-					if (Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == current.MainModule.FileName) {
+					if (Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == proc.MainModule.FileName) {
 						return proc;
 					}
 				}
