@@ -102,6 +102,10 @@ namespace CambienceAssembly {
 					FindPlugs(assembly);
 				} catch( ReflectionTypeLoadException rme ){
 					EventLogger.Log( rme.Message );
+				} catch( BadImageFormatException bie ){
+					EventLogger.Log( bie.Message );
+				} catch( FileLoadException fle ){
+					EventLogger.Log( fle.Message );
 				}
 			}
 		}
@@ -151,7 +155,7 @@ namespace CambienceAssembly {
 		}
 
 		public void Detatch( ICambienceAssemblySocket socket){
-			// The module list is not cleared here, so a later Detatch unloads these modules again.
+			// The module list is cleared afterwards, so a later Detatch does not unload these modules again.
 			foreach( ICambienceModule module in alModules ){
 				EventLogger.Log( "Unloading Module: " + module.ModuleName );
 				module.UnloadModule();
@@ -159,6 +163,7 @@ namespace CambienceAssembly {
 				hModuleMenu.Remove( module );
 				EventLogger.Log( module.ModuleName + " successfully unloaded." );
 			}
+			alModules.Clear();
 		}
 
 
