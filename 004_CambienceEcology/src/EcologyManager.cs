@@ -395,6 +395,7 @@ namespace CambienceEcology
             // pages.
             if (tcMain.TabCount == 1) AddEcology();
 
+            lock (hEcologies) hEcologies.Remove(tp);
             tp.Controls.Remove(ce);
             ce.Dispose();
             // Selecting a neighbour first keeps the next tab's page shown: removing the selected
