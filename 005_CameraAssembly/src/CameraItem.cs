@@ -60,6 +60,7 @@ namespace CameraAssembly
 			// Going through the Camera setter unhooks the camera's events and clears its in-use
 			// flag.
 			Camera = null;
+			CambienceClient.Instance.RemoteCameraAdded -= new RemoteCameraEventHandler(Instance_RemoteCameraAdded);
 
 			if( disposing )
 			{
@@ -455,7 +456,11 @@ namespace CameraAssembly
 
 			Camera = rc;
 
-			rc.IsInUse = true;
+			if(rc != null)
+			{
+				CambienceClient.Instance.RemoteCameraAdded -= new RemoteCameraEventHandler(Instance_RemoteCameraAdded);
+				rc.IsInUse = true;
+			}
 			IsActive = true;
 
 			Focus();
