@@ -134,6 +134,9 @@ namespace CameraAssembly
 
         socket.Sidebar.TabPages.Remove(tp);
 
+        socket.SidebarTop.Controls.Remove(lcc.pnlCamera);
+        lcc.pnlCamera.Dispose();
+
         tp.Dispose();
         rcc.Dispose();
         lcc.Dispose();
