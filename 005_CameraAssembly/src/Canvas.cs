@@ -232,10 +232,9 @@ namespace CameraAssembly
 							byte* pixel = (byte*)bd.Scan0 + (y * bd.Stride);
 							for(int x = img.Width-1; x >= 0; x--)
 							{
-								// Same formula as ToGray. With premultiplied data, the average of
-								// premultiplied channels stays within alpha, so the pixel stays
-								// valid.
-								byte intensity = (byte)((127 + pixel[0] + pixel[1] + pixel[2]) >> 2);
+								// Same formula as ToGray. With premultiplied data, the result is
+								// capped at alpha, so the pixel stays valid.
+								byte intensity = (byte)Math.Min((127 + pixel[0] + pixel[1] + pixel[2]) >> 2, pixel[3]);
 
 								pixel[0] = intensity;
 								pixel[1] = intensity;
