@@ -51,6 +51,8 @@ namespace GameSound
 				new3D.Mode = snd3D.Mode;
 				new3D.MinDistance = snd3D.MinDistance;
 				new3D.MaxDistance = snd3D.MaxDistance;
+				new3D.Position = snd3D.Position;
+				new3D.Velocity = snd3D.Velocity;
 
 		
 
@@ -85,13 +87,13 @@ namespace GameSound
 			set
 			{
 				snd = value;
-				// Volume and frequency defaults are read from the buffer before the null check, so
-				// a null value throws here.
-				nVolumeDefault = snd.Volume;
-				nFrequencyDefault = snd.Frequency;
 
 				if(snd != null)
 				{
+					// Volume and frequency defaults are read from the buffer once it is known to
+					// be present.
+					nVolumeDefault = snd.Volume;
+					nFrequencyDefault = snd.Frequency;
 					// Only buffers created with Control3D can carry a Buffer3D; anything else is
 					// rejected.
 					if(snd.Caps.Control3D)
