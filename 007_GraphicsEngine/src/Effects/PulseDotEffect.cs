@@ -53,6 +53,7 @@ namespace GraphicsEngine.Effects
 			// The outline is always drawn in the secondary colour; only the fill colour changes.
 			surf.ForeColor=SecondaryColor;
 			surf.FillColor=col;
+			surf.FillStyle=0;
 			surf.DrawCircle(X, Y, rad);
 
 			// A looping effect never sets Finished, so CleanUp keeps it until it is removed.
