@@ -69,7 +69,7 @@ namespace SystemUtilities
 			int counter = 0;
 
 			// An empty value counts as zero tokens rather than one empty token.
-			if( hSettingData[ sName ].ToString() == "" )
+			if( hSettingData[ sName ] == null || hSettingData[ sName ].ToString() == "" )
 			{
 				return 0;
 			}
