@@ -377,9 +377,23 @@ namespace ToolAssembly
 						break;
 				}
 
-				// Changing the operation recomputes with the current buffer and passes the new
-				// result on straight away, so connected items do not wait for the next input.
-				result = DoOperation();
+				// Changing the operation recomputes with the values buffered before the newest
+				// input and passes the new result on straight away, so connected items do not
+				// wait for the next input.
+				lock (alAdjacent)
+				{
+					object newest = null;
+					if (alAdjacent.Count > 0)
+					{
+						newest = alAdjacent[alAdjacent.Count - 1];
+						alAdjacent.RemoveAt(alAdjacent.Count - 1);
+					}
+					result = DoOperation();
+					if (newest != null)
+					{
+						alAdjacent.Add(newest);
+					}
+				}
 				lblX.Text = result.Value.ToString("N2");
 				((ItemHook)Hooks[0]).DoNotify(result);
 			}
@@ -433,7 +447,7 @@ namespace ToolAssembly
 					case ArithmeticOperation.Root:
 						foreach (ScaledValue sv in alAdjacent)
 						{
-							if (Z.Value == 0)
+							if (sv.Value == 0)
 							{
 								output.Value = output.Maximum;
 								break;
@@ -464,6 +478,12 @@ namespace ToolAssembly
 			{
 				case 0:
 					Y = new ScaledValue(newdata);
+					// Older values are dropped first, so the buffer keeps the nudQueue.Value values
+					// that the result below combines with the newest input.
+					while (alAdjacent.Count > (int)nudQueue.Value)
+					{
+						alAdjacent.RemoveAt(0);
+					}
 					// nudY has a range of -10000 to 10000, and assigning a value outside it
 					// throws.
 					nudY.Value = (decimal)newdata.Value;
@@ -475,15 +495,8 @@ namespace ToolAssembly
 					result = DoOperation();
 					lblX.Text = result.Value.ToString("N2");
 
-					// Add the new value to the buffer, dropping off older ones
+					// Add the new value to the buffer; the next update drops off older ones
 					alAdjacent.Add(new ScaledValue(newdata));
-					// Trimming after the add keeps at most nudQueue.Value entries; nudQueue's
-					// minimum of 1 means the newest value always stays, so it is combined with
-					// itself on the next update.
-					while (alAdjacent.Count > (int)nudQueue.Value)
-					{
-						alAdjacent.RemoveAt(0);
-					}
 					break;
 			}
 
