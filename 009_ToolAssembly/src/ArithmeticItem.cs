@@ -876,12 +876,15 @@ namespace ToolAssembly
 						ret.Value = Math.Min(ret.Maximum, Math.Max(ret.Minimum, Math.Pow((double)nudY.Value, 1.0 / (double)nudZ.Value)));
 					break;
 				case ArithmeticOperation.Logarithm:
-					// Only Y == 0 is caught here. A negative Y, or a base Z of 1 or below 0, gives
-					// NaN or infinity from Math.Log, and Math.Min/Max pass NaN through.
+					// Y == 0 gives the origin. A negative Y, or a base Z of 0, 1 or below 0, gives
+					// NaN or infinity from Math.Log; NaN also falls back to the origin.
 					if (nudY.Value == 0)
 						ret.Value = ret.Origin;
 					else
-						ret.Value = Math.Min(ret.Maximum, Math.Max(ret.Minimum, Math.Log((double)nudY.Value, (double)nudZ.Value)));
+					{
+						double log = Math.Log((double)nudY.Value, (double)nudZ.Value);
+						ret.Value = double.IsNaN(log) ? ret.Origin : Math.Min(ret.Maximum, Math.Max(ret.Minimum, log));
+					}
 					break;
 			}
 
@@ -894,18 +897,17 @@ namespace ToolAssembly
 			{
 				case 0:
 					Y = new ScaledValue(newdata);
-					// Converting to decimal and assigning to the control throws if the value is
-					// outside the control's -10000..10000 limits, or is NaN or infinite. Assigning
-					// it also raises nud_ValueChanged, which can already notify once before the
-					// unconditional notify below.
-					nudY.Value = (decimal)newdata.Value;
+					// The value is clamped to the control's -10000..10000 limits, and NaN keeps the
+					// control's current value. Assigning it also raises nud_ValueChanged, which can
+					// already notify once before the unconditional notify below.
+					nudY.Value = ToNudValue(nudY, newdata.Value);
 					lblY.Text = nudY.Value.ToString("N2");
 					result = DoOperation();
 					lblX.Text = result.Value.ToString("N2");
 					break;
 				case 1:
 					Z = new ScaledValue(newdata);
-					nudZ.Value = (decimal)newdata.Value;
+					nudZ.Value = ToNudValue(nudZ, newdata.Value);
 					lblZ.Text = nudZ.Value.ToString("N2");
 					result = DoOperation();
 					lblX.Text = result.Value.ToString("N2");
@@ -913,6 +915,13 @@ namespace ToolAssembly
 			}
 
 			((ItemHook)Hooks[0]).DoNotify(result);
+		}
+
+		private static decimal ToNudValue(NumericUpDown nud, double value)
+		{
+			if (double.IsNaN(value))
+				return nud.Value;
+			return (decimal)Math.Min((double)nud.Maximum, Math.Max((double)nud.Minimum, value));
 		}
 
 		/// <summary>
@@ -999,11 +1008,11 @@ namespace ToolAssembly
 			// The "N2" format uses group separators under the current culture, for example
 			// 1,234.00. FromXML reads it back with decimal.Parse under the current culture, so
 			// values only round-trip when the same culture is used for saving and loading.
-			attr.InnerText = Y.Value.ToString("N2");
+			attr.InnerText = nudY.Value.ToString("N2");
 			xE.Attributes.Append(attr);
 
 			attr = xDoc.CreateAttribute("", "z-factor", "");
-			attr.InnerText = Z.Value.ToString("N2");
+			attr.InnerText = nudZ.Value.ToString("N2");
 			xE.Attributes.Append(attr);
 
 			return xE;
