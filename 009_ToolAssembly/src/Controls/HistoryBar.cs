@@ -60,6 +60,7 @@ namespace ToolAssembly.Controls
         {
             if (disposing)
             {
+                tmrUpdate.Elapsed -= new ElapsedEventHandler(tmrUpdate_Elapsed);
                 if (components != null)
                 {
                     components.Dispose();
