@@ -415,7 +415,7 @@ namespace ToolAssembly
 			// without clamping it. The two bounds are then kept at least 1 apart, so newmin 0 and
 			// newmax 1 give a minimum of 0 and a maximum of 1.
 			nudMinimum.Value	  = nudMinimum.Minimum;
-			nudMinimum.Maximum	  = (decimal) newmax - 1;
+			nudMinimum.Maximum	  = (decimal) System.Math.Max(newmax - 1, newmin);
 			nudMaximum.Value	  = nudMaximum.Maximum;
 			nudMaximum.Minimum	  = (decimal) newmin + 1;
 			nudMinimum.Value	  = System.Math.Min((decimal) newmin, nudMaximum.Value - 1);
