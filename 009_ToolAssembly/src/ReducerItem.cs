@@ -651,7 +651,12 @@ namespace ToolAssembly
             thresholdGraph1.SetBoundary(0, double.Parse(xNode.Attributes["leftpos"].InnerText));
             thresholdGraph1.SetBoundary(1, double.Parse(xNode.Attributes["rightpos"].InnerText));
             thresholdGraph1.SetBoundary(0, double.Parse(xNode.Attributes["leftpos"].InnerText));
-            thresholdGraph1.Degree = double.Parse(xNode.Attributes["degree"].InnerText);
+            double degree = double.Parse(xNode.Attributes["degree"].InnerText);
+            if (degree <= 1 && degree >= (double) nudFactor.Minimum)
+                nudFactor.Value = (decimal) degree;
+            else
+                nudFactor.Value = (decimal) (degree / 14 + 1);
+            thresholdGraph1.Degree = degree;
             nudTime.Value = decimal.Parse(xNode.Attributes["timemultiple"].InnerText);
             nudQueue.Value = decimal.Parse(xNode.Attributes["buffersize"].InnerText);
             nudFade.Value = decimal.Parse(xNode.Attributes["decayrate"].InnerText);
