@@ -408,12 +408,13 @@ namespace ToolAssembly
                 updating = true;
                 // Each value is first parked at the far end of its range, so the limits can be
                 // set from the new bounds without clamping, whether the new range lies above or
-                // below the old one. The limits keep a gap of at least 1 between the bounds. For
-                // example, with a maximum of 1.00 the minimum cannot go above 0.00.
+                // below the old one. The limits keep a gap of at least 1 between the bounds where the
+                // new bounds allow it. For example, with a maximum of 1.00 the minimum cannot go
+                // above 0.00.
                 nudMinimum.Value = nudMinimum.Minimum;
-                nudMinimum.Maximum = (decimal)newmax-1;
+                nudMinimum.Maximum = (decimal)Math.Max(newmax-1, newmin);
                 nudMaximum.Value = nudMaximum.Maximum;
-                nudMaximum.Minimum = (decimal)newmin+1;
+                nudMaximum.Minimum = (decimal)Math.Min(newmin+1, newmax);
                 // Store the new values
                 nudMinimum.Value=(decimal)newmin;
                 nudMaximum.Value=(decimal)newmax;
@@ -423,7 +424,7 @@ namespace ToolAssembly
                 lblMinimum.Text = newmin.ToString("N2");
 
                 // Re-scale and notify everyone
-                mbMeter.ScaleData = new ScaledValue(null,(double)nudMinimum.Value,(double)nudMaximum.Value,0,newdata.Rescale((double)nudMinimum.Value,(double)nudMaximum.Value));                
+                mbMeter.ScaleData = new ScaledValue(newdata.Source,(double)nudMinimum.Value,(double)nudMaximum.Value,0,newdata.Rescale((double)nudMinimum.Value,(double)nudMaximum.Value));                
                 updating = false;
             }
         }
