@@ -393,7 +393,9 @@ namespace ToolAssembly
 			thresholdGraph1.SetBoundary(0, double.Parse(xNode.Attributes["leftpos"].InnerText));
 			thresholdGraph1.SetBoundary(1, double.Parse(xNode.Attributes["rightpos"].InnerText));
 			thresholdGraph1.SetBoundary(0, double.Parse(xNode.Attributes["leftpos"].InnerText));
-			thresholdGraph1.Degree = double.Parse(xNode.Attributes["degree"].InnerText);
+			double degree = double.Parse(xNode.Attributes["degree"].InnerText);
+			nudFactor.Value = (degree >= (double)nudFactor.Minimum && degree <= 1) ? (decimal)degree : (decimal)(degree / 14 + 1);
+			thresholdGraph1.Degree = degree;
 
 			detailHider1.Pinned = bool.Parse(xNode.Attributes["pinned"].InnerText);
 		}
