@@ -834,6 +834,9 @@ namespace ToolAssembly
 			// any letter case.
 			this.Operation = (TrigOperation)Enum.Parse(typeof(TrigOperation), xNode.Attributes["operation"].InnerText, true);
 			this.cmbUnit.SelectedIndex = int.Parse(xNode.Attributes["units"].InnerText);
+			this.result = DoOperation();
+			lblX.Text = this.result.Value.ToString("N2");
+			((ItemHook)this.Hooks[0]).DoNotify(this.result);
 		}
 		#endregion
 
