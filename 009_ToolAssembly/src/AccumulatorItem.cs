@@ -484,9 +484,8 @@ namespace ToolAssembly
 					{
 						alAdjacent.RemoveAt(0);
 					}
-					// nudY has a range of -10000 to 10000, and assigning a value outside it
-					// throws.
-					nudY.Value = (decimal)newdata.Value;
+					// The value is clamped to nudY's -10000..10000 limits, as in ArithmeticItem.
+					nudY.Value = ArithmeticItem.ToNudValue(nudY, newdata.Value);
 					lblY.Text = nudY.Value.ToString("N2");
 
 					// The result is computed before the new value joins the buffer, so the newest

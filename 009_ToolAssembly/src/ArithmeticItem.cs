@@ -917,7 +917,7 @@ namespace ToolAssembly
 			((ItemHook)Hooks[0]).DoNotify(result);
 		}
 
-		private static decimal ToNudValue(NumericUpDown nud, double value)
+		internal static decimal ToNudValue(NumericUpDown nud, double value)
 		{
 			if (double.IsNaN(value))
 				return nud.Value;

@@ -715,7 +715,7 @@ namespace ToolAssembly
 					// A changed nudY.Value raises nud_ValueChanged, which also recomputes. The
 					// explicit recompute below still runs and always notifies, even when the value
 					// is unchanged.
-					this.nudY.Value = (decimal)newdata.Value;
+					this.nudY.Value = ArithmeticItem.ToNudValue(this.nudY, newdata.Value);
 					this.lblY.Text = this.nudY.Value.ToString("N2");
 					this.result = this.DoOperation();
 					lblX.Text = this.result.Value.ToString("N2");
