@@ -70,6 +70,8 @@ namespace Tests.App
 			if (Directory.Exists(Path.Combine(bin, "assemblies")))
 				foreach (string f in Directory.GetFiles(Path.Combine(bin, "assemblies")))
 					File.Copy(f, Path.Combine(dir, "assemblies", Path.GetFileName(f)));
+			// a native library beside the plug-ins is passed over
+			File.WriteAllText(Path.Combine(dir, "assemblies", "native.dll"), "not an assembly");
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			string port = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();

@@ -227,6 +227,19 @@ namespace Tests.Audio
 				Assert.Equal(n.Tag, ac.Preview);
 			}
 
+			// a closed preview opens again on the same file; a right click previews an unselected file
+			Call(ac, "btnClose_Click", null, EventArgs.Empty);
+			ac.Preview = (FileInfo)tv.SelectedNode.Tag;
+			Assert.Equal(tv.SelectedNode.Tag, ac.Preview);
+			TreeNode wav = null;
+			foreach(TreeNode n in media.Nodes)
+				if(n.Text == "mono.wav") wav = n;
+			tv.SelectedNode = null;
+			ac.Preview = null;
+			Call(ac, "tvFiles_MouseDown", tv, new MouseEventArgs(MouseButtons.Right, 1, wav.Bounds.X + 2, wav.Bounds.Y + 2, 0));
+			Call(ac, "miOpen_Click", null, EventArgs.Empty);
+			Assert.Equal(wav.Tag, ac.Preview);
+
 			// right click on a folder: add it to the favourites, then remove it
 			MenuItem miFavs = (MenuItem)Get(ac, "miFavs");
 			for(int i = 0; i < 2; i++)
@@ -239,6 +252,10 @@ namespace Tests.Audio
 				Assert.Equal(i == 0 ? F("sounds") : "", Settings.GetSetting("audiofavorites"));
 				Assert.Equal(i == 0, Find(tv.Nodes[0].Nodes, "sounds", 2) != null);
 			}
+
+			// a folder deleted since it was listed opens empty
+			ac.Directory = new DirectoryInfo(F("gone"));
+			Assert.Equal("Favorites", tv.Nodes[0].Text);
 			ac.Dispose();
 		}
 

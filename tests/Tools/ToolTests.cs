@@ -83,6 +83,7 @@ namespace Tests.Tools
 		[InlineData("TrigItem", "operation=Sine;units=0", new double[] { 30 }, 0, 0.5)]
 		[InlineData("TrigItem", "operation=Sine;units=1", new double[] { Math.PI / 2 }, 0, 1)]
 		[InlineData("AccumulatorItem", "operation=Add;depth=2", new double[] { 1, 2, 3 }, 0, 6)]
+		[InlineData("AccumulatorItem", "operation=Root;depth=1", new double[] { 2, 9 }, 0, 3)]
 		[InlineData("StatisticItem", "operation=Average;depth=3", new double[] { 2, 5, 7, 4 }, 0, 4.5)]
 		[InlineData("StatisticItem", "operation=Minimum;depth=1", new double[] { 1, 6, 4 }, 0, 4)]
 		[InlineData("BufferItem", "", new double[] { 1, 2, 3 }, 0, 2)]
@@ -197,6 +198,38 @@ namespace Tests.Tools
 		}
 
 		[Fact]
+		public void ChangingTheAccumulatorsOperationRecomputesTheLastUpdate()
+		{
+			AccumulatorItem item = (AccumulatorItem)Make("AccumulatorItem");
+			Set(item, "operation=Add;depth=2");
+			EcologyItem source = Source(item, 0);
+			foreach(double v in new double[] { 2, 3, 4 })
+				Send(source, v, 0, 100);
+			Assert.Equal(9, Out(item));
+			item.Operation = ArithmeticOperation.Multiply;
+			Assert.Equal(24, Out(item));
+		}
+
+		[Fact]
+		public void ItemsTakeInputsBeyondTheirValueBoxesAndBoundsUnderOneApart()
+		{
+			// a region's sample count can pass the value boxes' limit of 10000
+			EcologyItem arith = Make("ArithmeticItem");
+			Send(Source(arith, 0), 20000, 0, 40000);
+			Assert.Equal(10000, Out(arith));
+			Send(Source(Make("AccumulatorItem"), 0), 20000, 0, 40000);
+			Send(Source(Make("TrigItem"), 0), 20000, 0, 40000);
+
+			EcologyItem meter = Make("MeterItem");
+			Send(Source(meter, 0), 0.25, 0, 0.5);
+			Assert.Equal(0.25, Out(meter), 6);
+			EcologyItem scale = Make("ScaleItem");
+			Set(scale, "min=0;max=1");
+			Send(Source(scale, 1), 0.7, 0.5, 10);
+			Assert.Equal(0.5, scale.Hooks[0].LastValue.Minimum);
+		}
+
+		[Fact]
 		public void StatisticCombinesTheConnectedInputsInTheNewestInputsRange()
 		{
 			EcologyItem item = Make("AverageItem");
@@ -237,6 +270,16 @@ namespace Tests.Tools
 			Send(z, 2, 0, 100);
 			item.Operation = ArithmeticOperation.Logarithm;
 			Assert.Equal(0, Out(item));
+		}
+
+		[Fact]
+		public void LoadedUnitsApplyToTheTrigItemsResultAtOnce()
+		{
+			EcologyItem trig = Make("TrigItem");
+			Set(trig, "operation=Sine;units=0");
+			Send(Source(trig, 0), Math.PI / 2);
+			Set(trig, "units=1");
+			Assert.Equal(1, Out(trig), 6);
 		}
 
 		[Fact]
