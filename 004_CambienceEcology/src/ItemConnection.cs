@@ -56,6 +56,7 @@ namespace CambienceEcology
 				if(socket != null)
 				{
 					Console.WriteLine("Disconnecting ends.");
+					DisconnectEnds();
 				}
 
 				// Assign the given socket to the connection

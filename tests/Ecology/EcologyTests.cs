@@ -95,6 +95,14 @@ namespace Tests.Ecology
 			Assert.Equal(2, eco.Connections.Count);
 			Send(b, 0.3);
 			Assert.Equal(0.3, Received(c));
+
+			// a connection given another socket stops feeding the old one
+			EcologyItem d = Add(eco, 300, 360);
+			((ItemSocket)b.Sockets[0]).Connection.Socket = (ItemSocket)d.Sockets[0];
+			double before = Received(b);
+			Send(a, 0.9);
+			Assert.Equal(0.9, Received(d));
+			Assert.Equal(before, Received(b));
 		}
 
 		[Fact]
