@@ -150,16 +150,15 @@ namespace GameSound
 		}
 
 		/// <summary>
-		/// Despite the name, setting these adds the value to the current coordinate. For example,
-		/// X=3 set with 2 gives 5.
+		/// Setting one of these moves that coordinate to the value and keeps the other two.
 		/// </summary>
-		public float PositionX{get{ return snd3D.Position.X; } set{ Vector3 newVec3 = snd3D.Position; newVec3.X = newVec3.X + value; snd3D.Position = newVec3; } }
-		public float PositionY{get{ return snd3D.Position.Y; } set{ Vector3 newVec3 = snd3D.Position; newVec3.Y = newVec3.Y + value; snd3D.Position = newVec3; } }
-		public float PositionZ{get{ return snd3D.Position.Z; } set{ Vector3 newVec3 = snd3D.Position; newVec3.Z = newVec3.Z + value; snd3D.Position = newVec3; } }
+		public float PositionX{get{ return snd3D.Position.X; } set{ Vector3 newVec3 = snd3D.Position; newVec3.X = value; snd3D.Position = newVec3; } }
+		public float PositionY{get{ return snd3D.Position.Y; } set{ Vector3 newVec3 = snd3D.Position; newVec3.Y = value; snd3D.Position = newVec3; } }
+		public float PositionZ{get{ return snd3D.Position.Z; } set{ Vector3 newVec3 = snd3D.Position; newVec3.Z = value; snd3D.Position = newVec3; } }
 
-		public float VelocityX{get{ return snd3D.Velocity.X; } set{ Vector3 newVec3 = snd3D.Velocity; newVec3.X = newVec3.X + value; snd3D.Velocity = newVec3; } }
-		public float VelocityY{get{ return snd3D.Velocity.Y; } set{ Vector3 newVec3 = snd3D.Velocity; newVec3.Y = newVec3.Y + value; snd3D.Velocity = newVec3; } }
-		public float VelocityZ{get{ return snd3D.Velocity.Z; } set{ Vector3 newVec3 = snd3D.Velocity; newVec3.Z = newVec3.Z + value; snd3D.Velocity = newVec3; } }
+		public float VelocityX{get{ return snd3D.Velocity.X; } set{ Vector3 newVec3 = snd3D.Velocity; newVec3.X = value; snd3D.Velocity = newVec3; } }
+		public float VelocityY{get{ return snd3D.Velocity.Y; } set{ Vector3 newVec3 = snd3D.Velocity; newVec3.Y = value; snd3D.Velocity = newVec3; } }
+		public float VelocityZ{get{ return snd3D.Velocity.Z; } set{ Vector3 newVec3 = snd3D.Velocity; newVec3.Z = value; snd3D.Velocity = newVec3; } }
 
 		public void Set3DPosition(float x, float y, float z)
 		{

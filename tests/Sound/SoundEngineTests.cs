@@ -152,6 +152,13 @@ namespace Tests.Sound
 			Assert.Equal(new Vector3(10, 0, 5), wav.Position);
 			Assert.False(wav.IsMoving());
 			Assert.True(moved);
+
+			// a coordinate set goes where it is told; the velocity's too
+			wav.PositionX = 3;
+			wav.VelocityZ = 2;
+			wav.VelocityZ = wav.VelocityZ;
+			Assert.Equal(new Vector3(3, 0, 5), wav.Position);
+			Assert.Equal(2, wav.VelocityZ);
 			wav.Recycle();
 		}
 
