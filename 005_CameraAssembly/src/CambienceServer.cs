@@ -447,7 +447,10 @@ namespace CameraAssembly
 			diff.Paste(lastframe.Copy(0,0,lastframe.Width,lastframe.Height,PhotoCopyStyle.styleAsIs),0,0,1.0f);
 			diff.Subtract(curframe,null,null);
 
+			// The motion frame of the last pass is let go once the new one stands in its place.
+			Bitmap oldframe = motionframe;
 			motionframe = Image.FromHbitmap(diff.Hbitmap);
+			lock(oldframe) oldframe.Dispose();
 			
 			Color px;
 			

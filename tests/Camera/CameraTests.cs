@@ -197,7 +197,12 @@ namespace Tests.Camera
 			Assert.True(square.R < 64, "one square is dark in a literal frame");
 
 			Find<RadioButton>(lcc.pnlCamera, "rbMotion").Checked = true;
+			FieldInfo motion = typeof(CambienceServer).GetField("motionframe", BindingFlags.NonPublic | BindingFlags.Static);
+			Bitmap last = (Bitmap)motion.GetValue(null);
 			Capture(1);
+			// the last pass's motion frame is let go
+			Assert.NotSame(last, motion.GetValue(null));
+			Assert.Throws<ArgumentException>(delegate { return last.Width; });
 			view = (Bitmap)canvas.BackgroundImage;
 			Assert.Equal(server.ThresholdColor.ToArgb(), view.GetPixel(25, 45).ToArgb());
 			Assert.Equal(server.ThresholdColor.ToArgb(), view.GetPixel(65, 45).ToArgb());
@@ -369,6 +374,12 @@ namespace Tests.Camera
 			Assert.Equal((int)reg["sampleactive"], shown.Value);
 			Assert.Equal((int)reg["samplecount"], shown.Maximum);
 			Assert.True(shown.Value > 0);
+
+			// an item whose region went during its drag, dropped on this one, leaves it its region
+			RegionItem gone = new RegionItem();
+			typeof(RegionItem).GetMethod("pnlParameters_DragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(item,
+				new object[] { null, new DragEventArgs(new DataObject("EcologyItem", gone), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move) });
+			Assert.Same(RemoteRegion.FromID(new Guid(reg.GUID)), item.RemoteRegion);
 		}
 
 		[Fact]

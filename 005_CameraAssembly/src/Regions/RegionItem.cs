@@ -486,6 +486,9 @@ namespace CameraAssembly.Regions
 			// region over, so the region is never held by two items.
 			RegionItem itm = (RegionItem)e.Data.GetData("EcologyItem");
 			RemoteRegion reg = itm.RemoteRegion;
+			// A region removed during the drag leaves nothing to take over.
+			if(reg == null)
+				return;
 			itm.RemoteRegion = null;
 			itm.Dispose();
 			RemoteRegion = reg;
