@@ -560,8 +560,12 @@ namespace AudioAssembly
 		{
 			OpenFileDialog ofd = new OpenFileDialog();
 			ofd.Filter = "Audio Files (*.wav, *.mid, *.mp3)|*.wav;*.mid;*.mp3";
-			ofd.Title = "Replace file \"" + oldfile.Name + "\"...";
-			ofd.InitialDirectory = oldfile.DirectoryName;
+			// With no sound loaded there is no old file, and the dialog opens as it is.
+			if( oldfile != null )
+			{
+				ofd.Title = "Replace file \"" + oldfile.Name + "\"...";
+				ofd.InitialDirectory = oldfile.DirectoryName;
+			}
 
 			// Returns false when the user cancels; FromXML treats that as a failed load.
 			return ofd.ShowDialog( this ) == DialogResult.OK
@@ -581,14 +585,14 @@ namespace AudioAssembly
 
 			// When the old sound is playing, the new one starts silent at -5000 and fades up to
 			// the slider volume at the chosen fade speed, so the swap is not abrupt. Otherwise it
-			// is loaded at the slider volume and left stopped.
+			// is loaded at the slider volume and left stopped. While muted it keeps to -5000.
 			if( this.Audio != null && this.Audio.IsPlaying() )
 			{
 				tmpsound.Volume = -5000;
 				tmpsound.Play();
-				tmpsound.FadeTo( (int)mbVolume.Value, FadeSpeed );
+				tmpsound.FadeTo( this.Mute ? -5000 : (int)mbVolume.Value, FadeSpeed );
 			}
-			else tmpsound.Volume = (int) mbVolume.Value;
+			else tmpsound.Volume = this.Mute ? -5000 : (int) mbVolume.Value;
 
 			// The old sound is stopped and recycled only after the new one is set up, so a failure
 			// in GetAudio above leaves the current sound untouched.
@@ -719,7 +723,7 @@ namespace AudioAssembly
 		{
 			try
 			{
-				ReplaceSound( this.Audio.File );
+				ReplaceSound( this.Audio != null ? this.Audio.File : null );
 			}
 			catch(Exception err)
 			{
@@ -816,6 +820,7 @@ namespace AudioAssembly
 			switch( (EcologyAudioSockets) index )
 			{
 				case EcologyAudioSockets.PlayPause:
+					if( Audio == null ) break;
 					
 					// Looping sounds follow the input level: at the minimum they pause, above it
 					// they resume. One-shot sounds start on a rise above the minimum and use

@@ -556,6 +556,7 @@ namespace AudioAssembly
 						BuildOrder();
 						
 						this.AudioTrack = ((FileInfo)player.lvList.Items[playindex].Tag).FullName;
+						Audio.Volume = Mute ? -5000 : mbVolume.ScaleData.Rescale(-5000, 0);
 						UpdateState();
 					}
 					
@@ -620,6 +621,8 @@ namespace AudioAssembly
 			// moving forward one index at a time until one loads or each has been tried.
 			set
 			{
+				if(alFiles.Count == 0)
+					return;
 				player.lvList.Items[playindex].ImageIndex = 0;
 				playindex = value%alFiles.Count;
 				int tries = 0;
@@ -629,8 +632,8 @@ namespace AudioAssembly
 					{
 						this.AudioTrack = ((FileInfo)player.lvList.Items[playindex].Tag).FullName;
 						// The volume slider's scaled value is mapped onto -5000..0 before it is
-						// applied to the new controller.
-						Audio.Volume = mbVolume.ScaleData.Rescale(-5000, 0);
+						// applied to the new controller; while muted it gets -5000.
+						Audio.Volume = Mute ? -5000 : mbVolume.ScaleData.Rescale(-5000, 0);
 					}
 					catch																	// If we fail to load this file, then go to the next...
 					{
@@ -784,8 +787,12 @@ namespace AudioAssembly
 		{
 			OpenFileDialog ofdOpenMedia = new OpenFileDialog();
 			ofdOpenMedia.Filter = "Playlist Files (*.m3u, *.pls)|*.m3u;*.pls";
-			ofdOpenMedia.Title = "Replace file \"" + oldfile.Name + "\"...";
-			ofdOpenMedia.InitialDirectory = oldfile.DirectoryName;
+			// Before any playlist there is no old file, and the dialog opens as it is.
+			if(oldfile != null)
+			{
+				ofdOpenMedia.Title = "Replace file \"" + oldfile.Name + "\"...";
+				ofdOpenMedia.InitialDirectory = oldfile.DirectoryName;
+			}
 			if(ofdOpenMedia.ShowDialog(this) == DialogResult.OK)
 			{
 				this.AudioFile = ofdOpenMedia.FileName;
@@ -797,6 +804,8 @@ namespace AudioAssembly
 
 		public void NextTrack()
 		{
+			if(alFiles.Count == 0)
+				return;
 			player.lvList.Items[playindex].ImageIndex = 0;
 			int tries = 0;
 			do
@@ -807,7 +816,7 @@ namespace AudioAssembly
 				try
 				{
 					this.AudioTrack = ((FileInfo)player.lvList.Items[playindex].Tag).FullName;
-					Audio.Volume = mbVolume.ScaleData.Rescale(-5000, 0);
+					Audio.Volume = Mute ? -5000 : mbVolume.ScaleData.Rescale(-5000, 0);
 				}
 				catch																	// If we fail to load this file, then go to the next...
 				{
@@ -825,6 +834,8 @@ namespace AudioAssembly
 
 		public void PreviousTrack()
 		{
+			if(alFiles.Count == 0)
+				return;
 			player.lvList.Items[playindex].ImageIndex = 0;
 			int tries = 0;
 			do
@@ -837,7 +848,7 @@ namespace AudioAssembly
 				try
 				{
 					this.AudioTrack = ((FileInfo)player.lvList.Items[playindex].Tag).FullName;
-					Audio.Volume = mbVolume.ScaleData.Rescale(-5000, 0);
+					Audio.Volume = Mute ? -5000 : mbVolume.ScaleData.Rescale(-5000, 0);
 				}
 				catch																	// If we fail to load this file, then go to the next...
 				{
@@ -906,6 +917,8 @@ namespace AudioAssembly
 
 		private void btnPlay_Click(object sender, System.EventArgs e)
 		{
+			if(Audio == null)
+				return;
 			if(Audio.IsPaused())
 			{
 				Audio.Unpause();
@@ -928,6 +941,8 @@ namespace AudioAssembly
 
 		private void btnStop_Click(object sender, System.EventArgs e)
 		{
+			if(Audio == null)
+				return;
 			Audio.Stop();
 			UpdateState();
 			((ItemHook)Hooks[4]).DoNotify(new ScaledValue(null, 0, 1, 0, 0));
@@ -1011,7 +1026,7 @@ namespace AudioAssembly
 		{
 			try
 			{
-				ReplaceSound(Audio.File);
+				ReplaceSound(fiPlaylist);
 			}
 			catch(Exception ex)
 			{
@@ -1217,6 +1232,8 @@ namespace AudioAssembly
 				// minimum. The trigger flag rearms only after the value returns to the minimum, so
 				// a held value does not restart the track on every update.
 				case 2:		// Play/Pause
+					if(Audio == null)
+						break;
 					if(Audio.Loop)
 					{
 						if(newdata.Value == newdata.Minimum && !Audio.IsPaused())

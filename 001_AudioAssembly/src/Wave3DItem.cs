@@ -680,8 +680,12 @@ namespace AudioAssembly
 		{
 			OpenFileDialog ofd = new OpenFileDialog();
 			ofd.Filter = "Wave Files (*.wav)|*.wav";
-			ofd.Title = "Replace file \"" + oldfile.Name + "\"...";
-			ofd.InitialDirectory=oldfile.DirectoryName;
+			// With no sound loaded there is no old file, and the dialog opens as it is.
+			if(oldfile!=null)
+			{
+				ofd.Title = "Replace file \"" + oldfile.Name + "\"...";
+				ofd.InitialDirectory=oldfile.DirectoryName;
+			}
 
 			if(ofd.ShowDialog(this)==DialogResult.OK)
 				return ReplaceSound(ofd.FileName);
@@ -704,15 +708,15 @@ namespace AudioAssembly
 			// Replicate status
 			if(Audio!=null && Audio.IsPlaying())
 			{
-				// The replacement starts at -5000 and fades up to the slider volume, so swapping
-				// files during playback fades in instead of jumping.
+				// The replacement starts at -5000 and fades up to the slider volume, or stays
+				// there while muted, so swapping files during playback fades in instead of jumping.
 				newaudio.Volume = -5000;
 				newaudio.Play();
-				newaudio.FadeTo((int)mbVolume.Value,FadeSpeed);
+				newaudio.FadeTo(Mute ? -5000 : (int)mbVolume.Value,FadeSpeed);
 			}
 			else
 			{
-				newaudio.Volume = (int)mbVolume.Value;
+				newaudio.Volume = Mute ? -5000 : (int)mbVolume.Value;
 			}
 
 			// Stop and remove
@@ -884,7 +888,7 @@ namespace AudioAssembly
 		{
 			try
 			{
-				ReplaceSound(Audio.File);
+				ReplaceSound(Audio!=null ? Audio.File : null);
 			}
 			catch(Exception ex)
 			{
@@ -1030,6 +1034,7 @@ namespace AudioAssembly
 			switch(index)
 			{
 				case 0: // Play pauses
+					if(Audio==null) break;
 					if(Audio.Loop)
 					{
 						// Check for playback alteration request

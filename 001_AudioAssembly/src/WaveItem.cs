@@ -612,8 +612,12 @@ namespace AudioAssembly
         {
             OpenFileDialog ofd = new OpenFileDialog();
             ofd.Filter = "Wave Files (*.wav)|*.wav";
-            ofd.Title = "Replace file \"" + oldfile.Name + "\"...";
-            ofd.InitialDirectory = oldfile.DirectoryName;
+            // With no sound loaded there is no old file, and the dialog opens as it is.
+            if (oldfile != null)
+            {
+                ofd.Title = "Replace file \"" + oldfile.Name + "\"...";
+                ofd.InitialDirectory = oldfile.DirectoryName;
+            }
             if ((ofd.ShowDialog(this) == DialogResult.OK) && (ReplaceSound(ofd.FileName)))
             {
                 return true;
@@ -631,15 +635,15 @@ namespace AudioAssembly
             if ((Audio != null) && Audio.IsPlaying())
             {
                 // When the old sound is playing, the new one starts at -5000, the same level Mute
-                // uses, and fades up to the volume bar. This way the swap is heard as a fade-in
-                // and not a jump.
+                // uses, and fades up to the volume bar, or stays there while muted. This way the
+                // swap is heard as a fade-in and not a jump.
                 newAudio.Volume = -5000;
                 newAudio.Play();
-                newAudio.FadeTo((int)this.mbVolume.Value, FadeSpeed);
+                newAudio.FadeTo(Mute ? -5000 : (int)this.mbVolume.Value, FadeSpeed);
             }
             else
             {
-                newAudio.Volume = (int)this.mbVolume.Value;
+                newAudio.Volume = Mute ? -5000 : (int)this.mbVolume.Value;
             }
             // The old sound is stopped and recycled only after the new one has loaded, so
             // reloading the same file still works.
@@ -752,7 +756,7 @@ namespace AudioAssembly
         {
             try
             {
-                ReplaceSound(this.audio.File);
+                ReplaceSound(this.audio != null ? this.audio.File : null);
             }
             catch (Exception ex)
             {
@@ -892,6 +896,7 @@ namespace AudioAssembly
             switch (index)
             {
                 case 0:
+                    if (Audio == null) break;
                     if (!Audio.Loop)
                     { // We're set into playonce mode.
                         if ((!trigger) && ((!Audio.IsPlaying())) && (newdata.Value > newdata.Minimum))

@@ -533,5 +533,71 @@ namespace Tests.Audio
 				}
 			Assert.Equal(6, items);
 		}
+
+		/// <summary>Runs a, cancels the modal window it opens and gives back that window's title.</summary>
+		static string Cancelled(Action a)
+		{
+			string title = null;
+			using(System.Windows.Forms.Timer t = new System.Windows.Forms.Timer())
+			{
+				t.Interval = 50;
+				t.Tick += delegate
+				{
+					foreach(Form f in Application.OpenForms)
+						if(f.Modal)
+						{
+							t.Stop();
+							title = f.Text;
+							f.DialogResult = DialogResult.Cancel;
+							break;
+						}
+				};
+				t.Start();
+				a();
+			}
+			return title;
+		}
+
+		[Fact]
+		public void ItemsWithoutASoundTakeLinksAndClicks()
+		{
+			File.WriteAllText(F("empty.m3u"), "");
+			foreach(IEcologyItem item in new IEcologyItem[] { Add<WaveItem>(null), Add<AudioItem>(null), Add<Wave3DItem>(null) })
+			{
+				Drive(item, 0).Send(1);
+				Assert.Equal("Open", Cancelled(() => Call(item, "txtSongFile_DoubleClick", null, EventArgs.Empty)));
+			}
+
+			PlaylistItem p = Add<PlaylistItem>("empty.m3u");
+			foreach(string click in new string[] { "btnPlay_Click", "btnStop_Click", "btnNext_Click", "btnPrev_Click", "pbOrder_Click" })
+				Call(p, click, null, EventArgs.Empty);
+			Assert.True(p.Random);
+			for(int i = 2; i <= 4; i++)
+				Drive(p, i).Send(1);
+			Assert.Equal("Replace file \"empty.m3u\"...", Cancelled(() => Call(p, "txtSongFile_DoubleClick", null, EventArgs.Empty)));
+		}
+
+		[Fact]
+		public void AMutedItemKeepsANewSoundMuted()
+		{
+			WaveItem w = Add<WaveItem>("stereo.wav");
+			AudioItem a = Add<AudioItem>("tune.mid");
+			Wave3DItem w3 = Add<Wave3DItem>("mono.wav");
+			PlaylistItem p = Add<PlaylistItem>("list.m3u");
+			foreach(IMutableItem m in new IMutableItem[] { w, a, w3, p })
+				m.Mute = true;
+			foreach(IEcologyItem item in new IEcologyItem[] { w, a, w3 })
+				Call(item, "txtSongFile_DragDrop", null, new DragEventArgs(new DataObject(DataFormats.FileDrop, new string[] { F("mono.wav") }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+			Assert.Equal(-5000, ((SoundController)Get(w, "audio")).Volume);
+			Assert.Equal(-5000, ((AudioController)Get(a, "audio")).Volume);
+			Assert.Equal(-5000, ((SoundController)Get(w3, "audio")).Volume);
+
+			p.NextTrack();
+			Assert.Equal(-5000, ((AudioController)Get(p, "audio")).Volume);
+			p.PlayIndex = 2;
+			Assert.Equal(-5000, ((AudioController)Get(p, "audio")).Volume);
+			p.AudioFile = F("list.m3u");
+			Assert.Equal(-5000, ((AudioController)Get(p, "audio")).Volume);
+		}
 	}
 }
